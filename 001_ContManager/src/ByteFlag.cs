@@ -1,0 +1,23 @@
+using System;
+using System.ComponentModel.Design.Serialization;
+using System.Xml;
+
+namespace ContManager
+{
+    public class ByteFlag:IntegerFlag
+    {
+        public ByteFlag(XmlNode flagNode, DdoModel m)
+            : base(flagNode,m)
+        {
+            
+        }
+        
+        public override Type ValueType
+        {
+            get
+            {
+                return typeof(byte);
+            }
+        }
+    }
+}

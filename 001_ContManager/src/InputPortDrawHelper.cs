@@ -1,0 +1,47 @@
+using System.Drawing;
+using System.Windows.Forms;
+using System.Drawing.Imaging;
+
+namespace ContManager
+{
+    internal class InputPortDrawHelper
+    {
+        private static InputPortDrawHelper _self = null;
+        private ImageList bmps = null;
+        private ImageAttributes ia = new ImageAttributes();
+        private Size iconSize = new Size(24, 10);
+        public static InputPortDrawHelper Instance
+        {
+            get
+            {
+                if (_self == null) _self = new InputPortDrawHelper();
+                return _self;
+            }
+        }
+
+        public InputPortDrawHelper()
+        {
+            bmps = new ImageList();
+            bmps.ImageSize = iconSize;
+            bmps.Images.AddStrip(Image.FromFile(@"img\unionsigns.bmp"));
+
+            ia.ClearColorKey();
+            ia.SetColorKey(Color.White, Color.White);
+        }
+
+        public Size IconSize
+        {
+            get { return iconSize; }
+        }
+
+        public void DrawIcon( PaintEventArgs e, Point position, MergeType icon )
+        {
+            e.Graphics.DrawImage(bmps.Images[(int)icon],
+                                    new Rectangle(position, iconSize),
+                                    0,0, iconSize.Width, iconSize.Height,
+                                    GraphicsUnit.Pixel, ia);
+
+
+        }
+    }
+}

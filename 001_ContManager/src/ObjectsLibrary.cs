@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Xml;
+using System.Collections.Generic;
+
+namespace ContManager
+{
+	public class ObjectsLibrary
+	{
+        private ImageList _smallImages = new ImageList();
+		private ListView _list = null;
+
+        private List<string> filePath = new List<string>(50);
+        private List<string> objectNames= new List<string>(50);
+        private List<BaseObjectManager> prototypes = new List<BaseObjectManager>(50);
+
+		#region Constructor
+
+		public ObjectsLibrary(ListView lv)
+		{
+			_list	= lv;
+
+            _smallImages.Images.Add(Image.FromFile(@"img\generic.png"));
+
+			_list.SmallImageList = _smallImages;
+
+            Update();
+		}
+
+		#endregion
+
+		#region Operations
+		public void Update()
+		{
+            _list.Clear();
+			DirectoryInfo dInfo = new DirectoryInfo(PathTools.DescriptionsFolder);
+			FileInfo[] files=null;
+			try
+			{
+				files = dInfo.GetFiles();
+			}
+			catch { return; }
+
+
+			foreach (FileInfo info in files)
+			{
+                if (info.Name.Length > 0 && info.Name[0] == '_') //templates
+                {
+                    continue;
+                }
+
+                DdoManager desc =  DdoManager.Create(new Point(), info.FullName);
+                if (desc != null)
+                {
+                    filePath.Add(PathTools.FormRelDescriptionFileName(info.Name));
+                    prototypes.Add(desc);
+
+                    objectNames.Add(desc.Name);
+                    int ii=0;
+                    
+                    if (ObjectVisibilityFromXml(info.FullName, out ii) == true)
+                    {
+                        _list.Items.Add(desc.Name);
+                        _list.Items[_list.Items.Count - 1].ImageIndex = ii;
+                    }
+                }
+			}
+		}
+
+		private bool ObjectVisibilityFromXml(string path, out int ii)
+		{
+            // Read From Xml
+            XmlReaderSettings settings = new XmlReaderSettings();
+            settings.IgnoreComments = true;
+            XmlReader referenceFile = XmlReader.Create(new XmlTextReader(path) { XmlResolver = null }, settings);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(referenceFile);
+			
+			ii=0;
+
+			XmlNodeList dataF = doc.DocumentElement.ChildNodes;
+			foreach (XmlNode xnode1 in dataF)
+			{
+				if(xnode1.Name.Equals("VisualProperties"))
+				{
+                     if (xnode1.Attributes["Visible"] != null)
+                    {
+                        if (xnode1.Attributes["Visible"].Value == "0")
+                        {
+                            return false;
+                        }
+                        else
+                        {
+                            return true;
+                        }
+                     }
+                    else
+                    {
+                        return true;
+                    }
+                }
+				if (xnode1.Name.Equals("StaticSection"))
+				{
+					foreach (XmlNode xnode2 in xnode1.ChildNodes)
+					{
+						if (xnode2.Name.Equals("Icon"))
+						{
+							if (xnode2.Attributes["small"]!=null)
+							{
+								string iconFile = xnode2.Attributes["small"].Value;
+								if (iconFile != string.Empty)
+								{
+                                    // smalllImages - папка для списка объектов
+                                    string smallImagesPath = PathTools.FormFullSmallImagesPathFileName(iconFile);
+                                    _smallImages.Images.Add(Image.FromFile(smallImagesPath));
+                                    ii = _smallImages.Images.Count - 1;
+                                    break;
+                                }
+							}
+						}
+					} 
+				}
+			}
+			return true;
+		}
+
+		public void CreateNewObject(string objectName, Point position)
+		{
+			int idx = objectNames.IndexOf(objectName);
+			if (idx < 0) return;
+
+			DdoManager o = DdoManager.Create(position,filePath[idx]);
+
+            if (o != null)
+            {
+                ConfiguratorUI.MainManager.AddObject(o);
+                CommandCreate command = new CommandCreate(o);
+                ConfiguratorUI.MainManager.AddCommand(command);
+            }
+		}
+		#endregion
+        public ImageList GetSmallIconsImageList()
+        {
+            return _list.SmallImageList;
+        }
+	}
+}

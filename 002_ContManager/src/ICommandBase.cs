@@ -1,0 +1,12 @@
+namespace ContManager
+{
+    public class  ICommandBase 
+    {
+        public virtual void Do()
+        {
+        }
+        public virtual void UnDo()
+        {
+        }
+    }
+}
