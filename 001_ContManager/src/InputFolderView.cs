@@ -19,7 +19,7 @@ namespace ContManager
             : base(c) { }
 
         public InputFolderView(InputPort c, bool alwaysMinimal)
-            : base(LinkDirection.Input, c, alwaysMinimal) { }
+            : base(LinkDirection.ELeft, c, alwaysMinimal) { }
 
         public override Port Channel
         {

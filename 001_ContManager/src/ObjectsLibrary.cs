@@ -22,7 +22,7 @@ namespace ContManager
 		{
 			_list	= lv;
 
-            _smallImages.Images.Add(Image.FromFile(@"img\generic.png"));
+            _smallImages.Images.Add(Image.FromFile(@"img/generic.png"));
 
 			_list.SmallImageList = _smallImages;
 
@@ -114,7 +114,7 @@ namespace ContManager
 								{
                                     // smalllImages - папка для списка объектов
                                     string smallImagesPath = PathTools.FormFullSmallImagesPathFileName(iconFile);
-                                    _smallImages.Images.Add(Image.FromFile(smallImagesPath));
+                                    _smallImages.Images.Add(Image.FromFile(smallImagesPath.Replace('\\', '/')));
                                     ii = _smallImages.Images.Count - 1;
                                     break;
                                 }

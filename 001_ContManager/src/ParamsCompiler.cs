@@ -21,7 +21,7 @@ namespace ContManager
                 kTemplateFile = aTextReader.ReadToEnd();
             }
             var aFinalFile = kTemplateFile.Replace("%%CODE%%", model.ParamsScript);
-            aParams.ReferencedAssemblies.Add(Application.ExecutablePath);
+            aParams.ReferencedAssemblies.Add(typeof(ParamsBuilder).Assembly.Location);
             var aF = new StreamWriter("script.txt");
             aF.Write(aFinalFile);
             aF.Close();

@@ -23,7 +23,7 @@ namespace ContManager
 
         public static string FormFullTemplateFileName(string shortName)
         {
-            string appDir = Path.GetDirectoryName(Application.ExecutablePath);
+            string appDir = Path.GetDirectoryName(typeof(PathTools).Assembly.Location);
             return appDir + KDirDelim + KTemplateFolder + shortName;
         }
 
@@ -31,20 +31,20 @@ namespace ContManager
         {
             get
             {
-                string appDir = Path.GetDirectoryName(Application.ExecutablePath);
+                string appDir = Path.GetDirectoryName(typeof(PathTools).Assembly.Location);
                 return Path.Combine(appDir, KDescriptionsFolder);
             }
         }
 
         public static string FormFullDescriptionFileName(string shortName)
         {
-            string appDir = Path.GetDirectoryName(Application.ExecutablePath);
+            string appDir = Path.GetDirectoryName(typeof(PathTools).Assembly.Location);
             return Path.Combine(appDir, shortName);
         }
 
         public static string DescriptionsFolderFileName(string shortName)
         {
-            string appDir = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), KDescriptionsFolder);
+            string appDir = Path.Combine(Path.GetDirectoryName(typeof(PathTools).Assembly.Location), KDescriptionsFolder);
             return Path.Combine(appDir, shortName);
         }
 
@@ -56,13 +56,13 @@ namespace ContManager
 
         public static string FormFullSmallImagesPathFileName(string shortName)
         {
-            string appDir = Path.GetDirectoryName(Application.ExecutablePath);
+            string appDir = Path.GetDirectoryName(typeof(PathTools).Assembly.Location);
             return Path.Combine(appDir, Path.Combine(KItemsImgFolder, shortName));
         }
 
         public static string FormFullPointStyleFileName(string shortName)
         {
-            string appDir = Path.GetDirectoryName(Application.ExecutablePath);
+            string appDir = Path.GetDirectoryName(typeof(PathTools).Assembly.Location);
             return Path.Combine(appDir, Path.Combine(KPointStyleFolder, shortName));
         }
 

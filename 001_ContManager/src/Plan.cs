@@ -136,7 +136,7 @@ namespace ContManager
                     try
                     {
                         ImagePath = Path.GetFullPath(ImagePath);
-                        im = Image.FromFile(this.ImagePath);
+                        im = Image.FromFile(ImagePath.Replace('\\', '/'));
                     }
                     catch
                     {

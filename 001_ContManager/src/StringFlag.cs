@@ -13,7 +13,7 @@ namespace ContManager
         {
             ParentModel = m;
             flagType = FlagsType.EString;
-            name = strU;
+            name = "<STRING_U>";
             Init(flagNode);
         }
 
