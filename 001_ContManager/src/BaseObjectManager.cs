@@ -115,7 +115,7 @@ namespace ContManager
         /// <param name="e">не используется</param>
         public void DeleteMenu_Click(object sender, EventArgs e)
         {
-            CommandDelete aCom = new CommandDelete(this);
+            CommandDelete aCom = this is GroupObjectManager ? new CommandDelete(((GroupObjectManager)this).Components.ToArray()) : new CommandDelete(this);
             ConfiguratorUI.MainManager.AddCommand(aCom);
             ConfiguratorUI.MainManager.DeleteObject(this);
         }

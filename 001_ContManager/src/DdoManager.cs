@@ -81,7 +81,7 @@ namespace ContManager
             base.Save(listRoot, doc);
             listRoot.Attributes.Append(doc.CreateAttribute(KPathAttribute));
             listRoot.Attributes[KPathAttribute].Value =
-                PathTools.FormRelDescriptionFileName(Path.GetFileName(confFileName));
+                PathTools.FormRelDescriptionFileName(Path.GetFileName(confFileName.Replace('\\', '/')));
 
             Model.Save(listRoot, doc);
         }
