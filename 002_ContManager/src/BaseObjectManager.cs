@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using ContManager.Commands;
 using System.Drawing;
 using System.Windows.Forms;
 

@@ -12,7 +12,7 @@ namespace ContManager
         private byte _value;
         protected byte minValue = 0;
         protected byte maxValue = 255;
-        protected WordView viewStyle = WordView.EDec;
+        protected WordView viewStyle = WordView.ENormal;
         public ByteFlag(XmlNode flagNode)
         {
             flagType = FlagsType.EWord;
@@ -31,21 +31,21 @@ namespace ContManager
             }
             if (flagNode.Attributes["min"] != null)
             {
-                if (ViewStyle == WordView.EDec)
+                if (ViewStyle == WordView.ENormal)
                     MinValue = byte.Parse(flagNode.Attributes["min"].Value);
                 else
                     MinValue = byte.Parse(flagNode.Attributes["min"].Value, NumberStyles.AllowHexSpecifier);
             }
             if (flagNode.Attributes["max"] != null)
             {
-                if (ViewStyle == WordView.EDec)
+                if (ViewStyle == WordView.ENormal)
                     MaxValue = byte.Parse(flagNode.Attributes["max"].Value);
                 else
                     MaxValue = byte.Parse(flagNode.Attributes["max"].Value, NumberStyles.AllowHexSpecifier);
             }
             if (flagNode.Attributes["default"] != null)
             {
-                if (ViewStyle == WordView.EDec)
+                if (ViewStyle == WordView.ENormal)
                     Value = byte.Parse(flagNode.Attributes["default"].Value);
                 else
                     Value = byte.Parse(flagNode.Attributes["default"].Value, NumberStyles.AllowHexSpecifier);

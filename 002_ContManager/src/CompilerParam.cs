@@ -5,7 +5,7 @@ namespace ContManager
     public class CompilerParam
     {
         private DdoModel _parent;
-        private CompilerParamSource _srcType = CompilerParamSource.ENone;
+        private CompilerParamSource _srcType = CompilerParamSource.EUnknown;
         private int _srcIndex = -1;
 
         public CompilerParam(DdoModel m, string source, int index)
@@ -28,7 +28,7 @@ namespace ContManager
             value = 0;
             if (_srcIndex < 0)
                 return false;
-            if (_srcType == CompilerParamSource.ENone)
+            if (_srcType == CompilerParamSource.EUnknown)
                 return false;
 
             if (_srcType == CompilerParamSource.EParam)
@@ -47,7 +47,7 @@ namespace ContManager
             value = 0;
             if (_srcIndex < 0)
                 return false;
-            if (_srcType == CompilerParamSource.ENone)
+            if (_srcType == CompilerParamSource.EUnknown)
                 return false;
 
             if (_srcType == CompilerParamSource.EParam)
@@ -66,7 +66,7 @@ namespace ContManager
             value = string.Empty;
             if (_srcIndex < 0)
                 return false;
-            if (_srcType == CompilerParamSource.ENone)
+            if (_srcType == CompilerParamSource.EUnknown)
                 return false;
 
             if (_srcType == CompilerParamSource.EOutputName)

@@ -3,20 +3,6 @@ using System.Collections.Generic;
 
 namespace ContManager
 {
-    public interface IComponent<T>
-    {
-        T Parent
-        {
-            get;
-            set;
-        }
-        T GetChild(int i);
-        int GetChildCount();
-        bool IsTop();
-        T GetTop();
-        int GetIndex();
-    }
-
     public class ComponentComposite<T> : IComponent<T>
     {
         protected T impOwner = default(T);

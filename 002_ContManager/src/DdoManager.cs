@@ -88,7 +88,7 @@ namespace ContManager
 					}
 					if (flag.Attributes["crcStart"] != null)
 					{
-						Model.CrcStartValue = Convert.ToUInt16(flag.Attributes["crcStart"].Value);
+						Model.CrcStartValue = Convert.ToUInt16(flag.Attributes["crcStart"].Value, 16);
 					}
 					
 					byte[] confDataArray = new byte[totalSize];
@@ -348,6 +348,7 @@ namespace ContManager
 
 								OutputChannel outputM = new OutputChannel(tmpName);
 								Model.Outputs.Add(outputM);
+								outputM.Parent = Model;
 
 								if (output.Attributes["dest"] != null)
 								{

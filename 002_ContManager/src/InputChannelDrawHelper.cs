@@ -29,7 +29,7 @@ namespace ContManager
         {
             bmps = new ImageList();
             bmps.ImageSize = iconSize;
-            bmps.Images.AddStrip(Image.FromFile("img\\unionsigns.bmp"));
+            bmps.Images.AddStrip(Image.FromFile("img/unionsigns.bmp"));
             ia.ClearColorKey();
             ia.SetColorKey(Color.White, Color.White);
         }

@@ -736,7 +736,7 @@ namespace ContManager
 		{
 			if ( PropGrid != null )
 			{
-				PropGrid.SelectedObject = o.FullProperties;
+				PropGrid.SelectedObject = o.Properties;
 				PropGridLabel.Text = "Свойства элемента " + o.Name + ":";
 			}
 		}

@@ -23,7 +23,7 @@ namespace ContManager
         {
             _list = lv;
            
-            _smallImages.Images.Add(Image.FromFile("img\\generic.png"));
+            _smallImages.Images.Add(Image.FromFile("img/generic.png"));
             _list.SmallImageList = _smallImages;
             Update();
         }

@@ -77,6 +77,7 @@ namespace ContManager
         public DdoModel Parent
         {
            get { return parent; }
+           set { parent = value; }
         }
 
         public override string ToString()

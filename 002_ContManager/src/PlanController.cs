@@ -102,7 +102,7 @@ namespace ContManager
                         if (element.Name.Equals(KElementTag))
                         {
                             OutputChannel oc = null;
-                            oc = new OutputChannel(element.Attributes["name"].Value);
+                            oc = new OutputChannel(element.Attributes["name"] != null ? element.Attributes["name"].Value : string.Empty);
                             oc.CreatePhysicalPoint();
                             PhysicalManager pm = oc.PhysicalPoint;
                             if (element.Attributes["path"] != null)
@@ -123,12 +123,10 @@ namespace ContManager
                             {
                                 GetPlan(planIndex).AddObject(pm);
                                 DeviceConnector.Static.AddMonitoredDevice(pm);
-                                MonitorUI.MainManager.AddObject(pm);
                             }
                             else
                             {
                                 DeviceConnector.Static.AddMonitoredDevice(pm);
-                                MonitorUI.MainManager.AddObject(pm);
                             }
                         }
                     }

@@ -195,7 +195,7 @@ namespace ContManager
         
         private bool _circleNeeded;
         [DisplayName("Показывать окаймление")]
-        [TypeConverter(typeof(BooleanTypeYesNoConverter))]
+        [TypeConverter(typeof(BooleanYesNoTypeConverter))]
         public bool CircleNeeded
         {
             get

@@ -9,7 +9,7 @@ namespace ContManager
      private InputChannel _displayedCnt;
 
      public InputChannelView(string name, InputChannel displayedCnl)
-         : base(LinkPointObjectView.LinkDirection.ELeft, name, false)
+         : base(LinkDirection.ELeft, name, false)
      {
          _displayedCnt = displayedCnl;
          displayedCnl.OutputsChanged += new InputChannel.OnOutputsChanged(displayedCnl_OutputsChanged);
