@@ -138,10 +138,7 @@ namespace ContManager
         {
             string path = AskFileName(new OpenFileDialog(), "Проекты (*.pr3)|*.pr3");
             if (path != null)
-            {
                 OpenProject(path);
-                Connect();
-            }
         }
 
         private void CompileMenu_Click(object sender, EventArgs e)
@@ -180,6 +177,7 @@ namespace ContManager
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             DeviceConnector.Static.StopConnection();
+            DeviceConnector.Static.DeviceConnected -= new DeviceConnector.DeviceConnectedDelegate(DeviceConnected);
             base.OnFormClosing(e);
         }
         #endregion

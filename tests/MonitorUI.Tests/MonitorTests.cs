@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,12 +14,18 @@ namespace ContManager.Tests
     /// Each test starts the Monitor's main window as Program does and opens a project saved by the
     /// Configurator: two devices, a plan with two points and one monitored output with no point.
     /// </summary>
-    public class MonitorTests : IDisposable
+    public abstract class MonitorWindow : IDisposable
     {
         protected MonitorUI ui = new MonitorUI();
         protected string dir = Path.Combine(Path.GetTempPath(), "cm-tests-" + Guid.NewGuid().ToString("N"));
 
-        public MonitorTests()
+        static MonitorWindow()
+        {
+            // The stand-in registry lists COM3, before the Monitor first looks for ports.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.GetFullPath("registry"));
+        }
+
+        protected MonitorWindow()
         {
             Directory.CreateDirectory(dir);
             ui.Show();
@@ -26,13 +35,42 @@ namespace ContManager.Tests
             ui.OpenProject(Path.Combine(dir, "p.pr3"));
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
-            DeviceConnector.Static.StopConnection();
-            ui.Dispose();
+            ui.Close();
+            StopLink();
             Directory.Delete(dir, true);
         }
 
+
+        /// <summary>
+        /// Stops the device link and waits until its thread ended; a stop that comes while the
+        /// thread is starting is lost, so it is repeated.
+        /// </summary>
+        protected static void StopLink()
+        {
+            FieldInfo thread = typeof(DeviceConnector).GetField("_readingThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(WaitFor(delegate
+            {
+                DeviceConnector.Static.StopConnection();
+                Thread t = (Thread)thread.GetValue(DeviceConnector.Static);
+                return t == null || !t.IsAlive;
+            }));
+        }
+
+        protected static bool WaitFor(Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
+            {
+                Application.DoEvents();
+                if (done()) return true;
+            }
+            return false;
+        }
+    }
+
+    public class MonitorTests : MonitorWindow
+    {
         [Fact]
         public void OpensConfiguratorProject()
         {
