@@ -114,6 +114,8 @@ namespace ContManager
 
         public void Clear()
         {
+            array = new FlagFolder();
+            array.VisibilityChanged += new FlagFolder.VisibilityChangedDelegate(OnFolderContentChanged);
         }
 
         public string GetClassName()

@@ -29,7 +29,7 @@ namespace ContManager
         internal ListView PointsList = new ListView();
         internal ListBox OrderList = new ListBox();
         internal PropertyGrid PropGrid = new PropertyGrid();
-        private TabControl tabs = new TabControl();
+        internal TabControl tabs = new TabControl();
         private TabPage planPage = new TabPage("Планы");
         private string _fileName = string.Empty;
 
@@ -167,11 +167,13 @@ namespace ContManager
             PropertyDescriptor pd = e.ChangedItem.PropertyDescriptor;
             MainManager.AddCommand(new CommandChangeProperty(e.OldValue, e.ChangedItem.Value,
                 delegate(object component, object v) { pd.SetValue(component, v); }, PropGrid.SelectedObject));
-            BaseObjectView selected = MainView.SelectedObject;
-            if (selected != null && selected.Model is DdoModel && e.ChangedItem.Value != null)
+            foreach (BaseObjectManager m in MainManager.Controllers)
             {
-                ((DdoModel)selected.Model).OnPropertyChange(e.ChangedItem.Label, e.ChangedItem.Value.ToString());
-                MainManager.SomethingChanged(selected.Manager);
+                if (m.Model.Properties == PropGrid.SelectedObject && e.ChangedItem.Value != null)
+                {
+                    ((DdoModel)m.Model).OnPropertyChange(e.ChangedItem.Label, e.ChangedItem.Value.ToString());
+                    MainManager.SomethingChanged(m);
+                }
             }
             MainView.Invalidate();
             MainPhysicalView.Invalidate();

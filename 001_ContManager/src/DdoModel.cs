@@ -45,6 +45,8 @@ namespace ContManager
             modelName.Category = "_Основные";
             Properties.Add(name);
             Properties.Add(modelName);
+            comment.Stored = false;
+            Properties.Add(comment);
         }
         #endregion
 

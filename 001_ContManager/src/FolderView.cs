@@ -133,7 +133,7 @@ namespace ContManager
         {
             get
             {
-                return Channel.ModelName;
+                return Channel.Name;
             }
             set
             {

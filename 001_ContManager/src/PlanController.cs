@@ -113,7 +113,7 @@ namespace ContManager
                                 // Indices are positions taken at save time. For example,
                                 // logDevIndex 2 with logOutIndex 0 means the first output of the
                                 // third main-manager object.
-                                op = (OutputPort)((DdoManager)ConfiguratorUI.MainManager.GetObject(logDevIndex)).Model.Outputs[logOutIndex];
+                                op = (OutputPort)((DdoManager)ConfiguratorUI.MainManager.GetObject(logDevIndex)).Model.GetOutputByGlobalIndex(logOutIndex);
                             }
                             if (op != null)
                             {
@@ -164,7 +164,7 @@ namespace ContManager
                         node.Attributes.Append(doc.CreateAttribute(KLogDevIndexAttr));
                         node.Attributes[KLogDevIndexAttr].Value = ConfiguratorUI.MainManager.GetObjectIndex(pm.RelatedOutput.ElementModel.Manager).ToString();
                         node.Attributes.Append(doc.CreateAttribute(KLogOutIndexAttr));
-                        node.Attributes[KLogOutIndexAttr].Value = pm.RelatedOutput.ElementModel.Outputs.IndexOf(pm.RelatedOutput).ToString();
+                        node.Attributes[KLogOutIndexAttr].Value = pm.RelatedOutput.GetChannelIndex().ToString();
                         node.Attributes.Append(doc.CreateAttribute(KPlanIndexAttr));
                         // GetPlanIndex yields -1 when the point's plan is not in the list, and the
                         // loader reads that back as not placed.

@@ -39,6 +39,8 @@ namespace ContManager
         public SelectInputForm(OutputPort oc)
         {
             InitializeComponent();
+            KeyPreview = true;
+            KeyUp += new KeyEventHandler(KeyUp_handle);
             _channel = oc;
             StringBuilder sb = new StringBuilder(120);
             sb.Append("Ред. порта сост.: ");

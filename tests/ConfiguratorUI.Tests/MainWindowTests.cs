@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -11,13 +12,14 @@ namespace ContManager.Tests
     /// <summary>
     /// Each test starts the main window as Program does and drives the document through it.
     /// </summary>
-    public class MainWindowTests : IDisposable
+    public abstract class ConfiguratorWindow : IDisposable
     {
         protected ConfiguratorUI ui = new ConfiguratorUI();
         protected string dir = Path.Combine(Path.GetTempPath(), "cm-tests-" + Guid.NewGuid().ToString("N"));
 
-        public MainWindowTests()
+        protected ConfiguratorWindow()
         {
+            ui.Show();
             Directory.CreateDirectory(dir);
         }
 
@@ -40,6 +42,24 @@ namespace ContManager.Tests
 
         protected static InputPort MonitorInput { get { return ObjectsListView.GetMonitorInput(); } }
 
+        /// <summary>
+        /// The port tagged so, in folders too.
+        /// </summary>
+        protected static Port Find(Port root, string tag)
+        {
+            foreach (Port p in root)
+            {
+                Port found = p.IsFolder ? Find(p, tag) : p.IsTagged(tag) ? p : null;
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        protected static OutputPort Out(DdoManager m, string tag)
+        {
+            return (OutputPort)Find(m.Model.Outputs, tag);
+        }
+
         protected string Compile()
         {
             string path = Path.Combine(dir, "conf.txt");
@@ -47,6 +67,10 @@ namespace ContManager.Tests
             return File.ReadAllText(path, System.Text.Encoding.GetEncoding(1251));
         }
 
+    }
+
+    public class MainWindowTests : ConfiguratorWindow
+    {
         static string[] Names(ListView list)
         {
             string[] names = new string[list.Items.Count];
@@ -57,7 +81,7 @@ namespace ContManager.Tests
         [Fact]
         public void StartsWithLibraryAndTemplate()
         {
-            Assert.Equal(new[] { "Шлейф" }, Names(ui.LibraryList));
+            Assert.Equal(new[] { "Модуль", "Шлейф" }, Names(ui.LibraryList).OrderBy(n => n));
             Assert.Equal(1, Doc.GetObjectsCount());
             Assert.NotNull(MonitorInput);
         }

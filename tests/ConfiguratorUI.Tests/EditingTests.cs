@@ -1,0 +1,329 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ContManager.Tests
+{
+    /// <summary>
+    /// Editing jobs reached from the views' mouse actions, context menus, dialogs and the grid.
+    /// </summary>
+    public class EditingTests : ConfiguratorWindow
+    {
+        /// <summary>
+        /// Raises a protected event handler of a control, as Windows Forms does.
+        /// </summary>
+        static void Raise(Control c, string handler, EventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        static void Mouse(GenericView v, string handler, int x, int y, MouseButtons b = MouseButtons.Left)
+        {
+            Raise(v, handler, new MouseEventArgs(b, 1, x, y, 0));
+        }
+
+        static void Drag(GenericView v, Point from, Point to)
+        {
+            Mouse(v, "OnMouseDown", from.X, from.Y);
+            Mouse(v, "OnMouseMove", (from.X + to.X) / 2, (from.Y + to.Y) / 2);
+            Mouse(v, "OnMouseMove", to.X, to.Y);
+            Mouse(v, "OnMouseUp", to.X, to.Y);
+            Mouse(v, "OnMouseMove", to.X, to.Y, MouseButtons.None);
+        }
+
+        static Point Center(BaseObjectView v)
+        {
+            return new Point(v.Position.X + v.Size.Width / 2, v.Position.Y + v.Size.Height / 2);
+        }
+
+        static void Click(ToolStrip menu, string item)
+        {
+            foreach (ToolStripItem i in menu.Items)
+                if (i.Text == item) { i.PerformClick(); return; }
+            throw new ArgumentException(item);
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>
+        /// Runs answer on the dialog the next job opens, from a timer of the UI thread.
+        /// </summary>
+        static void OnDialog<T>(Action<T> answer) where T : Form
+        {
+            Timer t = new Timer();
+            t.Interval = 50;
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is T && f.Visible)
+                    {
+                        t.Stop();
+                        answer((T)f);
+                        return;
+                    }
+            };
+            t.Start();
+        }
+
+        static void Rename(string text, bool ok = true)
+        {
+            OnDialog<RenameForm>(f =>
+            {
+                Field<TextBox>(f, "textBox").Text = text;
+                ((Button)(ok ? f.AcceptButton : f.CancelButton)).PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// Changes a property in the grid as the user does: the grid sets the value, then reports it.
+        /// </summary>
+        void SetProperty(BaseObjectManager m, string name, object value)
+        {
+            ConfiguratorUI.MainView.NavigateTo(m);
+            PropertyDescriptor pd = ((ICustomTypeDescriptor)ui.PropGrid.SelectedObject).GetProperties(new Attribute[0])[name];
+            object old = pd.GetValue(ui.PropGrid.SelectedObject);
+            pd.SetValue(ui.PropGrid.SelectedObject, value);
+            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(ui.PropGrid, new object[] { new PropertyValueChangedEventArgs(new Item(pd, value), old) });
+        }
+
+        class Item : GridItem
+        {
+            PropertyDescriptor pd;
+            object value;
+            public Item(PropertyDescriptor pd, object value) { this.pd = pd; this.value = value; }
+            public override GridItemCollection GridItems { get { return null; } }
+            public override GridItemType GridItemType { get { return GridItemType.Property; } }
+            public override string Label { get { return pd.DisplayName; } }
+            public override GridItem Parent { get { return null; } }
+            public override PropertyDescriptor PropertyDescriptor { get { return pd; } }
+            public override object Value { get { return value; } }
+            public override bool Select() { return true; }
+        }
+
+        DdoManager Reopen()
+        {
+            string path = Path.Combine(dir, "e.pr3");
+            ui.SaveDocument(path);
+            ui.OpenDocument(path);
+            return (DdoManager)Doc.GetObject(1);
+        }
+
+        [Fact]
+        public void DragFromLibraryCreatesUndoably()
+        {
+            Raise(ConfiguratorUI.MainView, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "Модуль"), 0, 300, 200, DragDropEffects.Copy, DragDropEffects.Copy));
+            Assert.Equal("Модуль", Doc.GetObject(1).Name);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(1, Doc.GetObjectsCount());
+        }
+
+        [Fact]
+        public void PropertiesRunActionsAndAreKept()
+        {
+            DdoManager m = Drop("Модуль", 300, 100);
+            AssociativeArray props = m.Model.Properties;
+            SetProperty(m, "Режим", "Ручной");
+            Assert.False(m.View.InputFolder.GetViewByName("Управление").Visible);
+            Assert.False(props.FindByName("Задержка пуска", "Задержки") != null);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal("Авто", ((BitfieldFlag)props.FindByName("Режим")).Value);
+            SetProperty(m, "Режим", "Ручной");
+            SetProperty(m, "Быстрая настройка", "Быстро");
+            SetProperty(m, "Кол-во выходов", 2);
+            SetProperty(m, "Тип линии", "Пусковая");
+            SetProperty(m, "Комментарий", "У входа");
+            Assert.Equal("У входа", m.Model.Comment);
+            Assert.Equal("Реле 2", m.Model.Outputs[m.Model.Outputs.Count - 1].Name);
+
+            m = Reopen();
+            props = m.Model.Properties;
+            Assert.Equal("Ручной", ((BitfieldFlag)props.FindByName("Режим")).Value);
+            Assert.Equal(1, ((IntegerFlag)props.FindByName("Задержка стопа")).Value);
+            Assert.Equal(2, ((IntegerFlag)props.FindByName("Кол-во выходов")).Value);
+            Assert.Equal("Пусковая", ((BitfieldFlag)props.FindByName("Тип линии")).Value);
+            Assert.Equal("У входа", m.Model.Comment);
+        }
+
+        [Fact]
+        public void RenamesElementPortFolderAndPin()
+        {
+            DdoManager a = Drop("Модуль", 300, 100);
+            DdoManager b = Drop("Шлейф", 300, 400);
+            Rename("Насосная");
+            Click(a.View.ContextMenu, "Переименовать");
+            Assert.Equal("Насосная", a.Name);
+            Rename("Ошибка", false);
+            Click(a.View.ContextMenu, "Переименовать");
+            Assert.Equal("Насосная", a.Name);
+            ui.UndoMenu_Click(null, null);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal("Модуль", a.Name);
+
+            OutputPortView fire = (OutputPortView)b.View.OutputFolder.GetViewByName("Пожар");
+            Rename("Пожар А");
+            Click(fire.ContextMenu, "Переименовать");
+            Assert.Equal("Пожар А", Out(b, "fire").Name);
+
+            OutputFolderView folder = (OutputFolderView)a.View.OutputFolder.GetViewByName("Управление");
+            Rename("Команды");
+            Click(folder.ContextMenu, "Переименовать");
+            Assert.Equal("Команды", folder.Name);
+
+            InputPortView reset = (InputPortView)b.View.InputFolder.GetViewByName("Сброс");
+            reset.DisplayingChannel.AddOutput(Out(a, "alarm"));
+            Rename("Авария насосной");
+            Click(((BaseObjectView)reset[0]).ContextMenu, "Переименовать");
+            Assert.Equal("Авария насосной", Out(a, "alarm").Name);
+            Reopen();
+            Assert.Equal("Пожар А", Out((DdoManager)Doc.GetObject(2), "fire").Name);
+            Assert.Equal("Авария насосной", Out((DdoManager)Doc.GetObject(1), "alarm").Name);
+        }
+
+        [Fact]
+        public void ConnectsByDragFoldersAndDialogs()
+        {
+            DdoManager a = Drop("Шлейф", 100, 100);
+            DdoManager b = Drop("Шлейф", 500, 100);
+            InputPort reset = b.Model.GetInputByTag("reset");
+            Drag(ConfiguratorUI.MainView, Center(a.View.OutputFolder.GetViewByName("Пожар")), Center(b.View.InputFolder.GetViewByName("Сброс")));
+            Assert.Same(Out(a, "fire"), reset.Output(0));
+
+            OutputLpView pin = (OutputLpView)((BaseObjectView)b.View.InputFolder.GetViewByName("Сброс"))[0];
+            Click(pin.ContextMenu, "Отключить");
+            Assert.Equal(0, reset.OutputsCount());
+
+            OnDialog<SelectObjectForm>(f =>
+            {
+                Field<ListBox>(f, "selectedOutputsList").Items.Add(Out(a, "state"));
+                Field<ComboBox>(f, "mergeBox").SelectedIndex = (int)MergeType.ESum;
+                Field<ComboBox[]>(f, "resultBoxes")[3].Text = "Пожар";
+                f.AcceptButton.PerformClick();
+            });
+            Click(b.View.InputFolder.GetViewByName("Сброс").ContextMenu, "Редактировать порт воздействий");
+            Assert.Same(Out(a, "state"), reset.Output(0));
+            Assert.Equal(MergeType.ESum, reset.Merging);
+            Assert.Equal(3, reset.ResultProc % 16);
+
+            OutputPortView fire = (OutputPortView)a.View.OutputFolder.GetViewByName("Пожар");
+            OnDialog<SelectInputForm>(f =>
+            {
+                Field<ListBox>(f, "selectedInputsList").Items.Add(b.Model.GetInputByTag("lock"));
+                Raise(f, "OnKeyUp", new KeyEventArgs(Keys.Return));
+            });
+            Click(fire.ContextMenu, "Редактировать порт состояний");
+            Assert.Same(Out(a, "fire"), b.Model.GetInputByTag("lock").Output(0));
+
+            Click(fire.ContextMenu, "Отображать в мониторинге");
+            Assert.True(MonitorInput.ContainsOutput(Out(a, "fire")));
+            Click(fire.ContextMenu, "Не отображать в мониторинге");
+            Assert.False(MonitorInput.ContainsOutput(Out(a, "fire")));
+
+            DdoManager m1 = Drop("Модуль", 100, 400);
+            DdoManager m2 = Drop("Модуль", 500, 400);
+            ((OutputFolderView)m1.View.OutputFolder.GetViewByName("Управление")).MutualConnect((InputFolderView)m2.View.InputFolder.GetViewByName("Управление"));
+            Assert.Same(Out(m1, "stop"), m2.Model.GetInputByTag("stop").Output(0));
+            Assert.Same(Out(m2, "start"), m1.Model.GetInputByTag("start").Output(0));
+        }
+
+        [Fact]
+        public void ChangesMask()
+        {
+            DdoManager a = Drop("Шлейф", 100, 100);
+            OnDialog<ChangeMaskForm>(f =>
+            {
+                ((CheckBox)Field<FlowLayoutPanel>(f, "flowLayoutPanel1").Controls[1]).Checked = true;
+                Field<Button>(f, "button1").PerformClick();
+            });
+            Click(a.View.ContextMenu, "Изменить маску");
+            Assert.Equal(3u, a.Model.UnitMask);
+        }
+
+        [Fact]
+        public void SelectsArrangesAndMovesGroups()
+        {
+            DdoManager a = Drop("Шлейф", 100, 100);
+            DdoManager b = Drop("Шлейф", 400, 300);
+            GenericView v = ConfiguratorUI.MainView;
+            Drag(v, new Point(80, 80), new Point(900, 700));
+            Assert.Equal(new BaseObjectManager[] { a, b }, v.GroupSelection.Components.ToArray());
+
+            Click(v.GroupSelection.View.ContextMenu, "Расположить в ряд");
+            Assert.Equal(100, b.View.Position.Y);
+            Drag(v, Center(a.View), Point.Add(Center(a.View), new Size(50, 20)));
+            Assert.Equal(new Point(150, 120), a.View.Position);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(new Point(100, 100), a.View.Position);
+
+            v.Deselect();
+            Raise(v, "OnKeyDown", new KeyEventArgs(Keys.ControlKey));
+            Mouse(v, "OnMouseDown", Center(a.View).X, Center(a.View).Y);
+            Mouse(v, "OnMouseDown", Center(b.View).X, Center(b.View).Y);
+            Raise(v, "OnKeyUp", new KeyEventArgs(Keys.ControlKey));
+            Assert.Equal(2, v.GroupSelection.Components.Count);
+        }
+
+        [Fact]
+        public void FolderCollapsesOnDoubleClick()
+        {
+            DdoManager m = Drop("Модуль", 100, 100);
+            FolderView f = (FolderView)m.View.InputFolder.GetViewByName("Управление");
+            FolderState before = f.State;
+            ConfiguratorUI.MainView.NavigateTo(m);
+            Mouse(ConfiguratorUI.MainView, "OnMouseDoubleClick", f.Position.X + 5, f.Position.Y + 2);
+            Assert.NotEqual(before, f.State);
+        }
+
+        [Fact]
+        public void PlansPointsAndStylesAreKept()
+        {
+            ui.tabs.SelectedIndex = 1;
+            DdoManager m = Drop("Модуль", 100, 100);
+            MonitorInput.AddOutput(Out(m, "alarm"));
+            MonitorInput.AddOutput(Out(m, "start"));
+            string img = Path.Combine(dir, "plan.png");
+            new Bitmap(300, 200).Save(img);
+            OnDialog<AddPlanForm>(f =>
+            {
+                foreach (Control c in f.Controls)
+                    if (c is TextBox && c.Text == string.Empty) c.Text = img;
+                f.AcceptButton.PerformClick();
+            });
+            ui.PlansList.ContextMenu.MenuItems[0].PerformClick();
+            Assert.Equal(1, ConfiguratorUI.PlanControllerStatic.GetPlansCount());
+            ConfiguratorUI.MainPhysicalView.OnPlanChanged(ConfiguratorUI.PlanControllerStatic.GetPlan(0));
+            ConfiguratorUI.PhysObjectsList.Refresh();
+            PhysicalView pv = ConfiguratorUI.MainPhysicalView;
+            Raise(pv, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "0"), 0, 40, 50, DragDropEffects.Copy, DragDropEffects.Copy));
+            Raise(pv, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "1"), 0, 90, 60, DragDropEffects.Copy, DragDropEffects.Copy));
+            Plan plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
+            Assert.Equal(2, plan.GetObjectsCount());
+
+            PhysicalManager alarm = plan.GetObject(0);
+            Click(alarm.View.ContextMenu, "Установить размер элемента на плане");
+            Raise(pv, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120));
+            Assert.Equal(1.05f, plan.Scale, 3);
+            ((StateStyleFlag)alarm.StateStyles.FindByName("ПОЖАР")).Value.Color = Color.Blue;
+
+            m = Reopen();
+            plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
+            Assert.Equal(2, plan.GetObjectsCount());
+            Assert.Same(Out(m, "start"), plan.GetObject(1).RelatedOutput);
+            Assert.Equal(Color.Blue.ToArgb(), ((StateStyleFlag)plan.GetObject(0).StateStyles.FindByName("ПОЖАР")).Value.Color.ToArgb());
+            Assert.Equal(4, plan.GetObject(0).StateStyles.GetFullFlagsArray().Length);
+
+            Click(plan.GetObject(1).View.ContextMenu, "Удалить элемент");
+            Assert.Equal(1, plan.GetObjectsCount());
+            ui.PlansList.Items[0].Selected = true;
+            ui.PlansList.ContextMenu.MenuItems[1].PerformClick();
+            Assert.Equal(0, ConfiguratorUI.PlanControllerStatic.GetPlansCount());
+        }
+    }
+}
