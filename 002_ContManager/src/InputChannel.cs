@@ -270,7 +270,7 @@ namespace ContManager
                         bool thisUnitOut = Convert.ToBoolean(link.Attributes[KOwnedIndexAttr].Value);
                         if (thisUnitOut)
                             AddOutput(Parent.Outputs[outIndex]);
-                        else
+                        else if (unitIndex >= 0)
                             AddOutput(((DdoManager)MonitorUI.MainManager.GetObject(unitIndex)).Model.Outputs[outIndex]);
                     }
                 }

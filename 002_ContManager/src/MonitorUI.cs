@@ -27,6 +27,8 @@ namespace ContManager
         internal DataGridView EventsGrid = new DataGridView();
         internal Label StatusLabel = new Label();
         internal Label LinkLabel = new Label();
+        internal PropertyGrid PropGrid = new PropertyGrid();
+        internal TabControl Tabs = new TabControl();
         private TimerWidget _timer = null;
 
         public MonitorUI()
@@ -45,8 +47,7 @@ namespace ContManager
             _timer = new TimerWidget(timeLabel);
             Label propLabel = new Label();
             propLabel.Text = "Свойства элемента:";
-            PropertyGrid propGrid = new PropertyGrid();
-            MainView.PropGrid = propGrid;
+            MainView.PropGrid = PropGrid;
             MainView.PropGridLabel = propLabel;
 
             PlansView.SelectionChanged += new PlanListView.PlanPassDelegate(MainPhysicalView.OnPlanChanged);
@@ -83,14 +84,13 @@ namespace ContManager
             planPage.Controls.AddRange(new Control[] { MainPhysicalView, EventsGrid, planGroup });
 
             MainView.Dock = DockStyle.Fill;
-            propGrid.Dock = DockStyle.Right;
-            propGrid.Width = 280;
+            PropGrid.Dock = DockStyle.Right;
+            PropGrid.Width = 280;
             propLabel.Dock = DockStyle.Top;
             TabPage logicalPage = new TabPage("Логическая схема");
-            logicalPage.Controls.AddRange(new Control[] { MainView, propGrid, propLabel });
-            TabControl tabs = new TabControl();
-            tabs.Dock = DockStyle.Fill;
-            tabs.TabPages.AddRange(new TabPage[] { planPage, logicalPage });
+            logicalPage.Controls.AddRange(new Control[] { MainView, PropGrid, propLabel });
+            Tabs.Dock = DockStyle.Fill;
+            Tabs.TabPages.AddRange(new TabPage[] { planPage, logicalPage });
 
             FlowLayoutPanel status = new FlowLayoutPanel();
             status.Dock = DockStyle.Bottom;
@@ -100,7 +100,7 @@ namespace ContManager
                 l.AutoSize = true;
                 status.Controls.Add(l);
             }
-            Controls.AddRange(new Control[] { tabs, status, menu });
+            Controls.AddRange(new Control[] { Tabs, status, menu });
             MainMenuStrip = menu;
             ClientSize = new System.Drawing.Size(1100, 700);
             Text = "Монитор";

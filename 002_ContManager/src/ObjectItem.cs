@@ -111,8 +111,15 @@ namespace ContManager
 			}
 		}
 		
+		/// <summary>
+		/// As wide as the group's name, at least KGroupWidth; KPixelsPerPoint high for each link
+		/// point, and for one when there is none.
+		/// </summary>
 		public virtual void CalculateGroupSize()
 		{
+			int points = ( imp == null ) ? 1 : Math.Max( 1, GetLinkPointCount() );
+			int textWidth = TextRenderer.MeasureText( GroupName, new Font( "Tahoma", KFontSize ) ).Width;
+			Size = new Size( Math.Max( KGroupWidth, textWidth ), KPixelsPerPoint * points );
 		}
 
 		public virtual void SetLinkPointCount( int count )
@@ -322,8 +329,24 @@ namespace ContManager
 				CalculateGroupPositions();
 		}
 
+		/// <summary>
+		/// Stacks the visible input groups down the left side and the output groups down the
+		/// right side, from the top.
+		/// </summary>
 		protected void CalculateGroupPositions()
 		{
+			foreach ( LinkDirection direction in new LinkDirection[] { LinkDirection.ELeft, LinkDirection.ERight } )
+			{
+				int y = Position.Y;
+				foreach ( LPGroupObjectView group in CollectLinkPointGroups( direction ) )
+				{
+					if ( group.Visible == false )
+						continue;
+					int x = ( direction == LinkDirection.ELeft ) ? Position.X : Position.X + Size.Width - group.Size.Width;
+					group.MoveTo( new Point( x, y ) );
+					y += group.Size.Height;
+				}
+			}
 		}
 
 		protected List<LPGroupObjectView> CollectLinkPointGroups( LinkDirection direction )

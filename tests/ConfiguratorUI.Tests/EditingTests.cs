@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using static ContManager.Tests.Ui;
 
 namespace ContManager.Tests
 {
@@ -13,74 +14,6 @@ namespace ContManager.Tests
     /// </summary>
     public class EditingTests : ConfiguratorWindow
     {
-        /// <summary>
-        /// Raises a protected event handler of a control, as Windows Forms does.
-        /// </summary>
-        static void Raise(Control c, string handler, EventArgs e)
-        {
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
-        }
-
-        static void Mouse(GenericView v, string handler, int x, int y, MouseButtons b = MouseButtons.Left)
-        {
-            Raise(v, handler, new MouseEventArgs(b, 1, x, y, 0));
-        }
-
-        static void Drag(GenericView v, Point from, Point to)
-        {
-            Mouse(v, "OnMouseDown", from.X, from.Y);
-            Mouse(v, "OnMouseMove", (from.X + to.X) / 2, (from.Y + to.Y) / 2);
-            Mouse(v, "OnMouseMove", to.X, to.Y);
-            Mouse(v, "OnMouseUp", to.X, to.Y);
-            Mouse(v, "OnMouseMove", to.X, to.Y, MouseButtons.None);
-        }
-
-        static Point Center(BaseObjectView v)
-        {
-            return new Point(v.Position.X + v.Size.Width / 2, v.Position.Y + v.Size.Height / 2);
-        }
-
-        static void Click(ToolStrip menu, string item)
-        {
-            foreach (ToolStripItem i in menu.Items)
-                if (i.Text == item) { i.PerformClick(); return; }
-            throw new ArgumentException(item);
-        }
-
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        /// <summary>
-        /// Runs answer on the dialog the next job opens, from a timer of the UI thread.
-        /// </summary>
-        static void OnDialog<T>(Action<T> answer) where T : Form
-        {
-            Timer t = new Timer();
-            t.Interval = 50;
-            t.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f is T && f.Visible)
-                    {
-                        t.Stop();
-                        answer((T)f);
-                        return;
-                    }
-            };
-            t.Start();
-        }
-
-        static void Rename(string text, bool ok = true)
-        {
-            OnDialog<RenameForm>(f =>
-            {
-                Field<TextBox>(f, "textBox").Text = text;
-                ((Button)(ok ? f.AcceptButton : f.CancelButton)).PerformClick();
-            });
-        }
-
         /// <summary>
         /// Changes a property in the grid as the user does: the grid sets the value, then reports it.
         /// </summary>
@@ -220,6 +153,17 @@ namespace ContManager.Tests
             });
             Click(fire.ContextMenu, "Редактировать порт состояний");
             Assert.Same(Out(a, "fire"), b.Model.GetInputByTag("lock").Output(0));
+
+            OnDialog<EditComandsForm>(f =>
+            {
+                Field<ComboBox>(f, "comboDevice").SelectedIndex = 2;
+                Field<ComboBox>(f, "comboCommand").SelectedIndex = 1;
+                Field<Button>(f, "btnAddCommand").PerformClick();
+                Field<Button>(f, "btnOk").PerformClick();
+            });
+            Click(fire.ContextMenu, "Изменить список команд");
+            Assert.Equal(0x0102, Out(a, "fire").GetInstruction(0).Code);
+            Assert.Same(b, Out(a, "fire").GetInstruction(0).Item);
 
             Click(fire.ContextMenu, "Отображать в мониторинге");
             Assert.True(MonitorInput.ContainsOutput(Out(a, "fire")));
