@@ -165,8 +165,11 @@ namespace ContManager
         private void PropGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
         {
             PropertyDescriptor pd = e.ChangedItem.PropertyDescriptor;
+            // A nested property, such as a state style's colour, belongs to its parent item's value.
+            GridItem parent = e.ChangedItem.Parent;
+            object owner = (parent != null && parent.GridItemType == GridItemType.Property) ? parent.Value : PropGrid.SelectedObject;
             MainManager.AddCommand(new CommandChangeProperty(e.OldValue, e.ChangedItem.Value,
-                delegate(object component, object v) { pd.SetValue(component, v); }, PropGrid.SelectedObject));
+                delegate(object component, object v) { pd.SetValue(component, v); }, owner));
             foreach (BaseObjectManager m in MainManager.Controllers)
             {
                 if (m.Model.Properties == PropGrid.SelectedObject && e.ChangedItem.Value != null)
