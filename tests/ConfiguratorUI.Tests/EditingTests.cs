@@ -15,27 +15,34 @@ namespace ContManager.Tests
     public class EditingTests : ConfiguratorWindow
     {
         /// <summary>
-        /// Changes a property in the grid as the user does: the grid sets the value, then reports it.
+        /// Changes a property in the grid as the user does: the grid sets the value, then reports
+        /// it. A nested property's item has its owner's item as parent.
         /// </summary>
+        void SetProperty(object owner, string name, object value, GridItem parent = null)
+        {
+            PropertyDescriptor pd = TypeDescriptor.GetProperties(owner, new Attribute[0])[name];
+            object old = pd.GetValue(owner);
+            pd.SetValue(owner, value);
+            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(ui.PropGrid, new object[] { new PropertyValueChangedEventArgs(new Item(pd, value, parent), old) });
+        }
+
         void SetProperty(BaseObjectManager m, string name, object value)
         {
             ConfiguratorUI.MainView.NavigateTo(m);
-            PropertyDescriptor pd = ((ICustomTypeDescriptor)ui.PropGrid.SelectedObject).GetProperties(new Attribute[0])[name];
-            object old = pd.GetValue(ui.PropGrid.SelectedObject);
-            pd.SetValue(ui.PropGrid.SelectedObject, value);
-            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(ui.PropGrid, new object[] { new PropertyValueChangedEventArgs(new Item(pd, value), old) });
+            SetProperty(ui.PropGrid.SelectedObject, name, value);
         }
 
         class Item : GridItem
         {
             PropertyDescriptor pd;
             object value;
-            public Item(PropertyDescriptor pd, object value) { this.pd = pd; this.value = value; }
+            GridItem parent;
+            public Item(PropertyDescriptor pd, object value, GridItem parent) { this.pd = pd; this.value = value; this.parent = parent; }
             public override GridItemCollection GridItems { get { return null; } }
             public override GridItemType GridItemType { get { return GridItemType.Property; } }
             public override string Label { get { return pd.DisplayName; } }
-            public override GridItem Parent { get { return null; } }
+            public override GridItem Parent { get { return parent; } }
             public override PropertyDescriptor PropertyDescriptor { get { return pd; } }
             public override object Value { get { return value; } }
             public override bool Select() { return true; }
@@ -254,7 +261,12 @@ namespace ContManager.Tests
             Click(alarm.View.ContextMenu, "Установить размер элемента на плане");
             Raise(pv, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120));
             Assert.Equal(1.05f, plan.Scale, 3);
-            ((StateStyleFlag)alarm.StateStyles.FindByName("ПОЖАР")).Value.Color = Color.Blue;
+            StateDisplayStyle fire = ((StateStyleFlag)alarm.StateStyles.FindByName("ПОЖАР")).Value;
+            ui.PropGrid.SelectedObject = alarm.StateStyles;
+            SetProperty(fire, "Color", Color.Blue, new Item(null, fire, null));
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(Color.FromArgb(255, 0, 0), fire.Color);
+            ui.RedoMenu_Click(null, null);
 
             m = Reopen();
             plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
