@@ -271,6 +271,7 @@ namespace ContManager.Tests
             m = Reopen();
             plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
             Assert.Equal(2, plan.GetObjectsCount());
+            Assert.Equal(1.05f, plan.Scale, 3);
             Assert.Same(Out(m, "start"), plan.GetObject(1).RelatedOutput);
             Assert.Equal(Color.Blue.ToArgb(), ((StateStyleFlag)plan.GetObject(0).StateStyles.FindByName("ПОЖАР")).Value.Color.ToArgb());
             Assert.Equal(4, plan.GetObject(0).StateStyles.GetFullFlagsArray().Length);
