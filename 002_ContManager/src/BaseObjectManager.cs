@@ -106,7 +106,7 @@ namespace ContManager
 		#region Menu
 		public void DeleteMenu_Click(Object sender, EventArgs e)
 		{
-			CommandDelete c = new CommandDelete(this);
+			CommandDelete c = this is GroupObjectManager ? new CommandDelete(((GroupObjectManager)this).Components.ToArray()) : new CommandDelete(this);
 			MonitorUI.MainManager.AddCommand(c);
 
 			MonitorUI.MainManager.DeleteObject(this);

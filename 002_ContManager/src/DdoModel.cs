@@ -40,7 +40,7 @@ namespace ContManager
             }
             set
             {
-                crcStartValue = 0;
+                crcStartValue = value;
             }
         }
         public byte[] ConfigurationData

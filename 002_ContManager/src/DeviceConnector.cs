@@ -181,6 +181,11 @@ namespace ContManager
           _readingThread = new Thread(new ParameterizedThreadStart(ReadingThread));
           _readingThread.Start(this);
         }
+        else
+          lock (threadContinueLock)
+          {
+            _continueConnectionRequests = true;
+          }
       }
     }
 

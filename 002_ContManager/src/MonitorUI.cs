@@ -108,7 +108,8 @@ namespace ContManager
 
             if (Settings.Default.LastLoadedData != string.Empty && File.Exists(Settings.Default.LastLoadedData))
                 OpenProject(Settings.Default.LastLoadedData);
-            Connect();
+            else
+                Connect();
         }
 
         #region Project
@@ -125,6 +126,7 @@ namespace ContManager
             Settings.Default.LastLoadedData = path;
             Settings.Default.LastProjectDirectory = Path.GetDirectoryName(path);
             Settings.Default.Save();
+            Connect();
         }
 
         private string AskFileName(FileDialog dlg, string filter)

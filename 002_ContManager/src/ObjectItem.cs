@@ -331,10 +331,11 @@ namespace ContManager
 
 		/// <summary>
 		/// Stacks the visible input groups down the left side and the output groups down the
-		/// right side, from the top.
+		/// right side, from the top; the type name goes right of the widest input group.
 		/// </summary>
 		protected void CalculateGroupPositions()
 		{
+			int inWidth = 0;
 			foreach ( LinkDirection direction in new LinkDirection[] { LinkDirection.ELeft, LinkDirection.ERight } )
 			{
 				int y = Position.Y;
@@ -343,10 +344,13 @@ namespace ContManager
 					if ( group.Visible == false )
 						continue;
 					int x = ( direction == LinkDirection.ELeft ) ? Position.X : Position.X + Size.Width - group.Size.Width;
+					if ( direction == LinkDirection.ELeft )
+						inWidth = Math.Max( inWidth, group.Size.Width );
 					group.MoveTo( new Point( x, y ) );
 					y += group.Size.Height;
 				}
 			}
+			modelNamePosition = new Point( KModelLeftExtent + inWidth, 1 );
 		}
 
 		protected List<LPGroupObjectView> CollectLinkPointGroups( LinkDirection direction )

@@ -59,6 +59,7 @@ namespace ContManager
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            this.Focus();
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

@@ -29,7 +29,7 @@ namespace ContManager.Tests
             ui.Activate();
             Settings.Default.LastDeviceId = 0;
             Settings.Default.LastDeviceAddr = 0;
-            // Opening the project stopped the link that the window started; connect once it ended.
+            // The window's link started before the stand-in; connect again once it ended.
             StopLink();
             ui.Connect();
             Assert.True(WaitFor(delegate { return Settings.Default.LastDeviceId != 0; }));
@@ -91,9 +91,26 @@ namespace ContManager.Tests
         }
 
         [Fact]
+        public void ReconnectAndOpenGoOnMonitoring()
+        {
+            Assert.True(WaitFor(delegate { return ui.LinkLabel.Text == "Соединение активно..."; }));
+            Menu("Устройство", "Отключить");
+            Menu("Устройство", "Подключить");
+            Thread.Sleep(2500);
+            ui.OpenProject(Path.Combine(dir, "p.pr3"));
+            Thread.Sleep(2500);
+            Send("point 0 1");
+            Assert.True(WaitFor(delegate { return ui.EventsGrid.Rows.Count == 1; }));
+            Assert.Equal("Соединение активно...", ui.LinkLabel.Text);
+        }
+
+        [Fact]
         public void WheelZoomsPlanView()
         {
             float before = MonitorUI.MainPhysicalView.ScaleFactor;
+            // The wheel goes to the focused control; a click gives the plan view the focus.
+            Ui.Mouse(MonitorUI.MainPhysicalView, "OnMouseDown", 10, 10);
+            Assert.True(MonitorUI.MainPhysicalView.Focused);
             typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(MonitorUI.MainPhysicalView, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120) });
             Assert.Equal(before + 0.05f, MonitorUI.MainPhysicalView.ScaleFactor, 3);

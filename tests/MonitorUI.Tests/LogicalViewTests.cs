@@ -32,12 +32,6 @@ namespace ContManager.Tests
             return new Point(v.Position.X + v.Size.Width / 2, v.Position.Y + v.Size.Height - 3);
         }
 
-        void Menu(string top, string item)
-        {
-            foreach (ToolStripMenuItem m in ui.MainMenuStrip.Items)
-                if (m.Text == top) Click(m.DropDown, item);
-        }
-
         /// <summary>
         /// The child view of an element that shows the given channel.
         /// </summary>
@@ -114,6 +108,12 @@ namespace ContManager.Tests
             Assert.Equal(a.View.Position.Y, b.View.Position.Y);
             Click(View.GroupSelection.View.ContextMenu, "Расположить в столбик");
             Assert.Equal(a.View.Position.X, b.View.Position.X);
+            Click(View.GroupSelection.View.ContextMenu, "Удалить");
+            Assert.Equal(1, Doc.GetObjectsCount());
+            Menu("Правка", "Отменить");
+            Assert.Equal(new BaseObjectManager[] { a, b }, new[] { Doc.GetObject(1), Doc.GetObject(2) });
+            View.AppendSelectedObject(a.View);
+            View.AppendSelectedObject(b.View);
             Click(View.GroupSelection.View.ContextMenu, "Вырезать");
             Assert.Equal(1, Doc.GetObjectsCount());
             Click(View.NewMenu, "Вставить");
@@ -138,8 +138,9 @@ namespace ContManager.Tests
             Assert.Equal(0x0101, a.Model.Outputs[0].GetInstruction(0).Code);
 
             InputChannel lockIn = b.Model.Inputs[1];
-            Drag(View, Center(Out(a, 0)), Center(In(b, 1)));
-            Assert.Same(a.Model.Outputs[0], lockIn.Output(0));
+            // From the middle of the output's label, which no input group covers.
+            Drag(View, Center(Out(a, 1)), Center(In(b, 1)));
+            Assert.Same(a.Model.Outputs[1], lockIn.Output(0));
 
             OnDialog<SelectObjectForm>(f =>
             {

@@ -58,6 +58,12 @@ namespace ContManager.Tests
             }));
         }
 
+        protected void Menu(string top, string item)
+        {
+            foreach (ToolStripMenuItem m in ui.MainMenuStrip.Items)
+                if (m.Text == top) Ui.Click(m.DropDown, item);
+        }
+
         protected static bool WaitFor(Func<bool> done)
         {
             for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
@@ -97,6 +103,9 @@ namespace ContManager.Tests
             string conf = Path.Combine(dir, "c.txt");
             new TextCompiler().Compile(conf);
             Assert.Contains("END", File.ReadAllText(conf));
+            // The sensor's 4 configuration bytes, 2 of padding, then the CRC from its crcStart FFFF.
+            ushort crc = new TextCompiler().GetCRC16(new byte[] { 1, 0, 0, 0, 0, 0 }, 6, 0xFFFF);
+            Assert.Contains(((uint)crc << 16).ToString("X8"), File.ReadAllText(conf));
         }
     }
 }
