@@ -32,6 +32,9 @@ namespace ContManager
         internal TabControl tabs = new TabControl();
         private TabPage planPage = new TabPage("Планы");
         private string _fileName = string.Empty;
+        // Mono's grid reports the new value as PropertyValueChangedEventArgs.OldValue, so the value
+        // before an edit is kept from when its row is selected.
+        private object _valueBeforeEdit = null;
 
         public ConfiguratorUI()
         {
@@ -60,6 +63,7 @@ namespace ContManager
             PlanListViewStatic.SelectionChanged += new PlanListView.PlanPassDelegate(MainPhysicalView.OnPlanChanged);
             MainPhysicalView.DroppedSucessfully += new PhysicalView.DdoManagerPassDelegate(PhysObjectsList.OnDdoManagerDropSuccess);
             PropGrid.PropertyValueChanged += new PropertyValueChangedEventHandler(PropGrid_PropertyValueChanged);
+            PropGrid.SelectedGridItemChanged += delegate(object s, SelectedGridItemChangedEventArgs e) { _valueBeforeEdit = e.NewSelection == null ? null : e.NewSelection.Value; };
             tabs.SelectedIndexChanged += new EventHandler(tabs_SelectedIndexChanged);
 
             InitializeLayout(propLabel);
@@ -168,8 +172,9 @@ namespace ContManager
             // A nested property, such as a state style's colour, belongs to its parent item's value.
             GridItem parent = e.ChangedItem.Parent;
             object owner = (parent != null && parent.GridItemType == GridItemType.Property) ? parent.Value : PropGrid.SelectedObject;
-            MainManager.AddCommand(new CommandChangeProperty(e.OldValue, e.ChangedItem.Value,
+            MainManager.AddCommand(new CommandChangeProperty(_valueBeforeEdit, e.ChangedItem.Value,
                 delegate(object component, object v) { pd.SetValue(component, v); }, owner));
+            _valueBeforeEdit = e.ChangedItem.Value;
             foreach (BaseObjectManager m in MainManager.Controllers)
             {
                 if (m.Model.Properties == PropGrid.SelectedObject && e.ChangedItem.Value != null)
@@ -226,6 +231,7 @@ namespace ContManager
         {
             OrderControl.Update();
             PhysObjectsList.Refresh();
+            MainView.UpdateCanvasSize();
             MainView.Invalidate();
         }
 
@@ -283,12 +289,14 @@ namespace ContManager
         {
             MainManager.UnDo();
             MainView.Refresh();
+            PropGrid.Refresh();
         }
 
         internal void RedoMenu_Click(object sender, EventArgs e)
         {
             MainManager.ReDo();
             MainView.Refresh();
+            PropGrid.Refresh();
         }
 
         private BaseObjectManager SelectedManager()

@@ -135,7 +135,9 @@ namespace ContManager
 
         public override Type PropertyType
         {
-            get { return _flag.ValueType; }
+            // The type GetValue returns: Mono's grid reports a set as failed when the value read
+            // back differs from the converted one.
+            get { return typeof(int); }
         }
     }
 }

@@ -38,7 +38,9 @@ namespace ContManager
 
 			if (_positionBeforeMove != this.Position)
 			{
-				CommandChange<Point> command = new CommandChange<Point>(_positionBeforeMove, this.Position, new CommandChange<Point>.ChangeDelegate(this.MoveTo));
+				// A group is emptied when its selection ends; a copy of it keeps the moved members.
+				BaseObjectView moved = (this is GroupObjectView) ? ((BaseObjectManager)Manager.Clone()).View : this;
+				CommandChange<Point> command = new CommandChange<Point>(_positionBeforeMove, moved.Position, new CommandChange<Point>.ChangeDelegate(moved.MoveTo));
 				ConfiguratorUI.MainManager.AddCommand(command);
 			}
 

@@ -38,11 +38,12 @@ namespace ContManager
             {
                 e.DrawBackground();
             }
-            e.Item.Text = pm.RelatedOutput.Name;
-            if (ConfiguratorUI.PlanControllerStatic.ObjectIsOnPlan(pm))
-                e.Item.ForeColor = Color.LightGray;
-            else
-                e.Item.ForeColor = Color.Black;
+            // Setting an item's text or colour asks for another draw, so only a change is set.
+            if (e.Item.Text != pm.RelatedOutput.Name)
+                e.Item.Text = pm.RelatedOutput.Name;
+            Color foreColor = ConfiguratorUI.PlanControllerStatic.ObjectIsOnPlan(pm) ? Color.LightGray : Color.Black;
+            if (e.Item.ForeColor != foreColor)
+                e.Item.ForeColor = foreColor;
             e.DrawText();
         }
 

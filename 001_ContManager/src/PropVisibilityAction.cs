@@ -13,8 +13,24 @@ namespace ContManager
         }
         public override void Execute()
         {
-            CustomFlag db = Element.Properties.FindByName(_propName);
+            CustomFlag db = Find(Element.Properties.Folder);
             if (db != null) db.Visible = _vis;
+        }
+
+        /// <summary>
+        /// Hidden flags included, unlike FindByName, so that a hidden flag can be shown again.
+        /// </summary>
+        private CustomFlag Find(FlagFolder folder)
+        {
+            for (int i = 0; i < folder.FlagsCount; i++)
+                if (folder.GetFlag(i).Name == _propName)
+                    return folder.GetFlag(i);
+            for (int j = 0; j < folder.FolderCount; j++)
+            {
+                CustomFlag db = Find(folder.GetFolder(j));
+                if (db != null) return db;
+            }
+            return null;
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static ContManager.Tests.Ui;
@@ -15,37 +13,38 @@ namespace ContManager.Tests
     public class EditingTests : ConfiguratorWindow
     {
         /// <summary>
-        /// Changes a property in the grid as the user does: the grid sets the value, then reports
-        /// it. A nested property's item has its owner's item as parent.
+        /// Types text into a row of the grid as the user does under Mono: a click selects the
+        /// row's item, then Enter has the item set the value and report the change. A nested row
+        /// is reached through its parents' labels.
         /// </summary>
-        void SetProperty(object owner, string name, object value, GridItem parent = null)
+        void Type(string text, params string[] path)
         {
-            PropertyDescriptor pd = TypeDescriptor.GetProperties(owner, new Attribute[0])[name];
-            object old = pd.GetValue(owner);
-            pd.SetValue(owner, value);
-            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(ui.PropGrid, new object[] { new PropertyValueChangedEventArgs(new Item(pd, value, parent), old) });
+            GridItem item = ui.PropGrid.SelectedGridItem;
+            while (item.Parent != null) item = item.Parent;
+            foreach (string label in path)
+            {
+                item.Expanded = item.Expandable;
+                item = Child(item, label);
+            }
+            ui.PropGrid.SelectedGridItem = item;
+            object[] args = { text, null };
+            Assert.True((bool)item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() }).Invoke(item, args), item.Label);
         }
 
-        void SetProperty(BaseObjectManager m, string name, object value)
+        static GridItem Child(GridItem item, string label)
+        {
+            foreach (GridItem c in item.GridItems)
+            {
+                GridItem found = c.Label == label ? c : Child(c, label);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        void Type(BaseObjectManager m, string name, string text)
         {
             ConfiguratorUI.MainView.NavigateTo(m);
-            SetProperty(ui.PropGrid.SelectedObject, name, value);
-        }
-
-        class Item : GridItem
-        {
-            PropertyDescriptor pd;
-            object value;
-            GridItem parent;
-            public Item(PropertyDescriptor pd, object value, GridItem parent) { this.pd = pd; this.value = value; this.parent = parent; }
-            public override GridItemCollection GridItems { get { return null; } }
-            public override GridItemType GridItemType { get { return GridItemType.Property; } }
-            public override string Label { get { return pd.DisplayName; } }
-            public override GridItem Parent { get { return parent; } }
-            public override PropertyDescriptor PropertyDescriptor { get { return pd; } }
-            public override object Value { get { return value; } }
-            public override bool Select() { return true; }
+            Type(text, name);
         }
 
         DdoManager Reopen()
@@ -70,16 +69,18 @@ namespace ContManager.Tests
         {
             DdoManager m = Drop("Модуль", 300, 100);
             AssociativeArray props = m.Model.Properties;
-            SetProperty(m, "Режим", "Ручной");
+            Type(m, "Режим", "Ручной");
             Assert.False(m.View.InputFolder.GetViewByName("Управление").Visible);
-            Assert.False(props.FindByName("Задержка пуска", "Задержки") != null);
+            Assert.Null(props.FindByName("Задержка пуска", "Задержки"));
+            Type(m, "Режим", "Авто");
+            Assert.True(m.View.InputFolder.GetViewByName("Управление").Visible);
+            Assert.NotNull(props.FindByName("Задержка пуска", "Задержки"));
             ui.UndoMenu_Click(null, null);
-            Assert.Equal("Авто", ((BitfieldFlag)props.FindByName("Режим")).Value);
-            SetProperty(m, "Режим", "Ручной");
-            SetProperty(m, "Быстрая настройка", "Быстро");
-            SetProperty(m, "Кол-во выходов", 2);
-            SetProperty(m, "Тип линии", "Пусковая");
-            SetProperty(m, "Комментарий", "У входа");
+            Assert.Equal("Ручной", ((BitfieldFlag)props.FindByName("Режим")).Value);
+            Type(m, "Быстрая настройка", "Быстро");
+            Type(m, "Кол-во выходов", "2");
+            Type(m, "Тип линии", "Пусковая");
+            Type(m, "Комментарий", "У входа");
             Assert.Equal("У входа", m.Model.Comment);
             Assert.Equal("Реле 2", m.Model.Outputs[m.Model.Outputs.Count - 1].Name);
 
@@ -90,6 +91,24 @@ namespace ContManager.Tests
             Assert.Equal(2, ((IntegerFlag)props.FindByName("Кол-во выходов")).Value);
             Assert.Equal("Пусковая", ((BitfieldFlag)props.FindByName("Тип линии")).Value);
             Assert.Equal("У входа", m.Model.Comment);
+        }
+
+        [Fact]
+        public void GridEditsUndo()
+        {
+            DdoManager a = Drop("Шлейф", 300, 100);
+            AssociativeArray props = a.Model.Properties;
+            Type(a, "Помещение", "abc");
+            Type(a, "Комментарий", "abc");
+            Type(a, "Задержка", "40");
+            Assert.Equal(40, ((IntegerFlag)props.FindByName("Задержка")).Value);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(5, ((IntegerFlag)props.FindByName("Задержка")).Value);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal("", a.Model.Comment);
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal("", ((StringFlag)props.FindByName("Помещение")).Value);
+            Assert.Equal(2, Doc.GetObjectsCount());
         }
 
         [Fact]
@@ -210,8 +229,14 @@ namespace ContManager.Tests
             Assert.Equal(100, b.View.Position.Y);
             Drag(v, Center(a.View), Point.Add(Center(a.View), new Size(50, 20)));
             Assert.Equal(new Point(150, 120), a.View.Position);
+            Point bMoved = b.View.Position;
+            // A click on empty canvas ends the selection before the undo.
+            Mouse(v, "OnMouseDown", 10, 600);
+            Mouse(v, "OnMouseUp", 10, 600);
+            Assert.Equal(0, v.GroupSelection.Components.Count);
             ui.UndoMenu_Click(null, null);
             Assert.Equal(new Point(100, 100), a.View.Position);
+            Assert.Equal(bMoved - new Size(50, 20), b.View.Position);
 
             v.Deselect();
             Raise(v, "OnKeyDown", new KeyEventArgs(Keys.ControlKey));
@@ -257,13 +282,20 @@ namespace ContManager.Tests
             Plan plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
             Assert.Equal(2, plan.GetObjectsCount());
 
+            // Drawing the point list asks for no more drawing once it is drawn; an endless redraw
+            // is stopped by hiding the list.
+            int draws = 0;
+            ui.PointsList.DrawItem += delegate { if (++draws > 50) ui.PointsList.Hide(); };
+            for (DateTime end = DateTime.Now.AddSeconds(1); DateTime.Now < end; ) Application.DoEvents();
+            Assert.InRange(draws, 1, 50);
+
             PhysicalManager alarm = plan.GetObject(0);
             Click(alarm.View.ContextMenu, "Установить размер элемента на плане");
             Raise(pv, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120));
             Assert.Equal(1.05f, plan.Scale, 3);
             StateDisplayStyle fire = ((StateStyleFlag)alarm.StateStyles.FindByName("ПОЖАР")).Value;
             ui.PropGrid.SelectedObject = alarm.StateStyles;
-            SetProperty(fire, "Color", Color.Blue, new Item(null, fire, null));
+            Type("Blue", "ПОЖАР", "Цвет элемента");
             ui.UndoMenu_Click(null, null);
             Assert.Equal(Color.FromArgb(255, 0, 0), fire.Color);
             ui.RedoMenu_Click(null, null);

@@ -119,6 +119,20 @@ namespace ContManager.Tests
         }
 
         [Fact]
+        public void OrderListShowsElementOfOpenedDocument()
+        {
+            Drop("Шлейф", 560, 600);
+            Drop("Модуль", 100, 100);
+            string path = Path.Combine(dir, "n.pr3");
+            ui.SaveDocument(path);
+            ui.OpenDocument(path);
+            ui.OrderList.SelectedIndex = 1;
+            Ui.Raise(ui.OrderList, "OnDoubleClick", EventArgs.Empty);
+            Assert.Equal(new[] { Doc.GetObject(1) }, ConfiguratorUI.MainView.GroupSelection.Components);
+            Assert.NotEqual(0, ConfiguratorUI.MainView.VerticalScroll.Value);
+        }
+
+        [Fact]
         public void UndoRedoOfCreateAndOfGroupDelete()
         {
             DdoManager a = Drop("Шлейф", 200, 100);
