@@ -248,7 +248,9 @@ namespace ContManager
 			StopDragging();
 			if ( _positionBeforeMove != this.Position )
 			{
-				CommandChange<Point> ch = new CommandChange<Point>( _positionBeforeMove, this.Position, new CommandChange<Point>.ChangeDelegate( this.MoveTo ) );
+				// A group is emptied when its selection ends; a copy of it keeps the moved members.
+				BaseObjectView moved = ( this is GroupObjectView ) ? ( ( BaseObjectManager )Manager.Clone() ).View : this;
+				CommandChange<Point> ch = new CommandChange<Point>( _positionBeforeMove, moved.Position, new CommandChange<Point>.ChangeDelegate( moved.MoveTo ) );
 				MonitorUI.MainManager.AddCommand( ch );
 			}
 			base.OnMouseUp( e, realPoint );			

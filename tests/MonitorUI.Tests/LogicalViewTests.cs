@@ -71,6 +71,11 @@ namespace ContManager.Tests
             Rectangle both = Rectangle.Union(a.View.Bounds(), b.View.Bounds());
             Drag(View, new Point(both.Left - 5, both.Top - 5), new Point(both.Right + 5, both.Bottom + 5));
             Assert.Equal(new BaseObjectManager[] { a, b }, View.GroupSelection.Components.ToArray());
+            Point aAt = a.View.Position, bAt = b.View.Position;
+            Drag(View, Body(a.View), Point.Add(Body(a.View), new Size(40, 60)));
+            View.Deselect();
+            Menu("Правка", "Отменить");
+            Assert.Equal(new[] { aAt, bAt }, new[] { a.View.Position, b.View.Position });
 
             View.Deselect();
             Mouse(View, "OnMouseDown", Body(b.View).X, Body(b.View).Y);
