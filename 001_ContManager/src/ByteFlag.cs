@@ -11,13 +11,5 @@ namespace ContManager
         {
             
         }
-        
-        public override Type ValueType
-        {
-            get
-            {
-                return typeof(byte);
-            }
-        }
     }
 }

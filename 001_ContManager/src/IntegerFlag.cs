@@ -74,13 +74,6 @@ namespace ContManager
                 this._value = value;
 			}
 		}
-		public virtual Type ValueType
-		{
-			get
-			{
-				return typeof(int);
-			}
-		}
 		public int MinValue
 		{
 			get

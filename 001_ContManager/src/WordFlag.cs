@@ -9,13 +9,5 @@ namespace ContManager
         {
         }
 
-        public override System.Type ValueType
-        {
-            get
-            {
-                return typeof(System.Int16);
-            }
-        }
-
     }
 }
