@@ -169,22 +169,30 @@ namespace ContManager
         private void PropGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
         {
             PropertyDescriptor pd = e.ChangedItem.PropertyDescriptor;
+            string label = e.ChangedItem.Label;
+            object props = PropGrid.SelectedObject;
             // A nested property, such as a state style's colour, belongs to its parent item's value.
             GridItem parent = e.ChangedItem.Parent;
-            object owner = (parent != null && parent.GridItemType == GridItemType.Property) ? parent.Value : PropGrid.SelectedObject;
+            object owner = (parent != null && parent.GridItemType == GridItemType.Property) ? parent.Value : props;
+            // Undo and redo set the value as the edit does, actions included.
             MainManager.AddCommand(new CommandChangeProperty(_valueBeforeEdit, e.ChangedItem.Value,
-                delegate(object component, object v) { pd.SetValue(component, v); }, owner));
+                delegate(object component, object v) { pd.SetValue(component, v); OnPropertyChange(props, label, v); }, owner));
             _valueBeforeEdit = e.ChangedItem.Value;
+            OnPropertyChange(props, label, e.ChangedItem.Value);
+            MainView.Invalidate();
+            MainPhysicalView.Invalidate();
+        }
+
+        private void OnPropertyChange(object props, string label, object value)
+        {
             foreach (BaseObjectManager m in MainManager.Controllers)
             {
-                if (m.Model.Properties == PropGrid.SelectedObject && e.ChangedItem.Value != null)
+                if (m.Model.Properties == props && value != null)
                 {
-                    ((DdoModel)m.Model).OnPropertyChange(e.ChangedItem.Label, e.ChangedItem.Value.ToString());
+                    ((DdoModel)m.Model).OnPropertyChange(label, value.ToString());
                     MainManager.SomethingChanged(m);
                 }
             }
-            MainView.Invalidate();
-            MainPhysicalView.Invalidate();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -289,14 +297,21 @@ namespace ContManager
         {
             MainManager.UnDo();
             MainView.Refresh();
-            PropGrid.Refresh();
+            RefreshGrid();
         }
 
         internal void RedoMenu_Click(object sender, EventArgs e)
         {
             MainManager.ReDo();
             MainView.Refresh();
+            RefreshGrid();
+        }
+
+        // Mono's grid may select another row on a refresh without raising SelectedGridItemChanged.
+        private void RefreshGrid()
+        {
             PropGrid.Refresh();
+            _valueBeforeEdit = PropGrid.SelectedGridItem == null ? null : PropGrid.SelectedGridItem.Value;
         }
 
         private BaseObjectManager SelectedManager()

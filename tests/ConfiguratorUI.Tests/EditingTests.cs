@@ -15,18 +15,22 @@ namespace ContManager.Tests
         /// <summary>
         /// Types text into a row of the grid as the user does under Mono: a click selects the
         /// row's item, then Enter has the item set the value and report the change. A nested row
-        /// is reached through its parents' labels.
+        /// is reached through its parents' labels; with no labels the text goes to the row the
+        /// grid holds selected.
         /// </summary>
         void Type(string text, params string[] path)
         {
             GridItem item = ui.PropGrid.SelectedGridItem;
-            while (item.Parent != null) item = item.Parent;
-            foreach (string label in path)
+            if (path.Length > 0)
             {
-                item.Expanded = item.Expandable;
-                item = Child(item, label);
+                while (item.Parent != null) item = item.Parent;
+                foreach (string label in path)
+                {
+                    item.Expanded = item.Expandable;
+                    item = Child(item, label);
+                }
+                ui.PropGrid.SelectedGridItem = item;
             }
-            ui.PropGrid.SelectedGridItem = item;
             object[] args = { text, null };
             Assert.True((bool)item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() }).Invoke(item, args), item.Label);
         }
@@ -77,6 +81,11 @@ namespace ContManager.Tests
             Assert.NotNull(props.FindByName("Задержка пуска", "Задержки"));
             ui.UndoMenu_Click(null, null);
             Assert.Equal("Ручной", ((BitfieldFlag)props.FindByName("Режим")).Value);
+            Assert.False(m.View.InputFolder.GetViewByName("Управление").Visible);
+            ui.RedoMenu_Click(null, null);
+            Assert.NotNull(props.FindByName("Задержка пуска", "Задержки"));
+            ui.UndoMenu_Click(null, null);
+            Assert.Null(props.FindByName("Задержка пуска", "Задержки"));
             Type(m, "Быстрая настройка", "Быстро");
             Type(m, "Кол-во выходов", "2");
             Type(m, "Тип линии", "Пусковая");
@@ -109,6 +118,15 @@ namespace ContManager.Tests
             ui.UndoMenu_Click(null, null);
             Assert.Equal("", ((StringFlag)props.FindByName("Помещение")).Value);
             Assert.Equal(2, Doc.GetObjectsCount());
+
+            // After an undo the grid may show another row selected; an edit there undoes to its
+            // own old value.
+            DdoManager m = Drop("Модуль", 300, 400);
+            Type(m, "Тип линии", "Пусковая");
+            ui.UndoMenu_Click(null, null);
+            Type("4");
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(0, ((IntegerFlag)m.Model.Properties.FindByName("Кол-во выходов")).Value);
         }
 
         [Fact]
