@@ -1,9 +1,11 @@
 /*
  * The Monitor's main window. It creates the document (MainManager), the plan page with the plan
  * tree, the list of points that are not normal, the plan view and the event log, the logical view
- * with its property grid, and the status labels; it opens projects and links to the device.
+ * with the element library and its property grid, and the status labels; it opens projects and
+ * links to the device.
  */
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using ContManager.Properties;
@@ -28,8 +30,13 @@ namespace ContManager
         internal Label StatusLabel = new Label();
         internal Label LinkLabel = new Label();
         internal PropertyGrid PropGrid = new PropertyGrid();
+        internal ListView LibraryList = new ListView();
         internal TabControl Tabs = new TabControl();
         private TimerWidget _timer = null;
+        private ObjectsLibrary _library = null;
+        // Mono's grid reports the new value as PropertyValueChangedEventArgs.OldValue, so the value
+        // before an edit is kept from when its row is selected.
+        private object _valueBeforeEdit = null;
 
         public MonitorUI()
         {
@@ -49,6 +56,11 @@ namespace ContManager
             propLabel.Text = "Свойства элемента:";
             MainView.PropGrid = PropGrid;
             MainView.PropGridLabel = propLabel;
+            LibraryList.ItemDrag += delegate(object s, ItemDragEventArgs e) { LibraryList.DoDragDrop(((ListViewItem)e.Item).Text, DragDropEffects.Copy); };
+            _library = new ObjectsLibrary(LibraryList);
+            MainView.DragDrop += delegate(object s, DragEventArgs e) { _library.CreateNewObject(e.Data.GetData(DataFormats.Text).ToString(), MainView.LastUsedPoint); };
+            PropGrid.PropertyValueChanged += new PropertyValueChangedEventHandler(PropGrid_PropertyValueChanged);
+            PropGrid.SelectedGridItemChanged += delegate(object s, SelectedGridItemChangedEventArgs e) { _valueBeforeEdit = e.NewSelection == null ? null : e.NewSelection.Value; };
 
             PlansView.SelectionChanged += new PlanListView.PlanPassDelegate(MainPhysicalView.OnPlanChanged);
             DeviceConnector.Static.DeviceConnected += new DeviceConnector.DeviceConnectedDelegate(DeviceConnected);
@@ -61,8 +73,8 @@ namespace ContManager
             file.DropDownItems.Add("Отчет HTML...", null, new EventHandler(ReportMenu_Click));
             file.DropDownItems.Add("Выход", null, delegate { Close(); });
             ToolStripMenuItem edit = new ToolStripMenuItem("Правка");
-            edit.DropDownItems.Add("Отменить", null, delegate { MainManager.UnDo(); MainView.Refresh(); });
-            edit.DropDownItems.Add("Повторить", null, delegate { MainManager.ReDo(); MainView.Refresh(); });
+            edit.DropDownItems.Add("Отменить", null, delegate { MainManager.UnDo(); MainView.Refresh(); RefreshGrid(); });
+            edit.DropDownItems.Add("Повторить", null, delegate { MainManager.ReDo(); MainView.Refresh(); RefreshGrid(); });
             ToolStripMenuItem device = new ToolStripMenuItem("Устройство");
             device.DropDownItems.Add("Подключить", null, delegate { Connect(); });
             device.DropDownItems.Add("Отключить", null, delegate { DeviceConnector.Static.StopConnection(); });
@@ -87,8 +99,11 @@ namespace ContManager
             PropGrid.Dock = DockStyle.Right;
             PropGrid.Width = 280;
             propLabel.Dock = DockStyle.Top;
+            LibraryList.View = View.List;
+            LibraryList.Dock = DockStyle.Left;
+            LibraryList.Width = 160;
             TabPage logicalPage = new TabPage("Логическая схема");
-            logicalPage.Controls.AddRange(new Control[] { MainView, PropGrid, propLabel });
+            logicalPage.Controls.AddRange(new Control[] { MainView, PropGrid, propLabel, LibraryList });
             Tabs.Dock = DockStyle.Fill;
             Tabs.TabPages.AddRange(new TabPage[] { planPage, logicalPage });
 
@@ -155,6 +170,24 @@ namespace ContManager
             string path = AskFileName(new SaveFileDialog(), "HTML (*.html)|*.html");
             if (path != null)
                 new HtmlReportMaker().MakeHTMLReport(path);
+        }
+        #endregion
+
+        #region Property grid
+        private void PropGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            PropertyDescriptor pd = e.ChangedItem.PropertyDescriptor;
+            MainManager.AddCommand(new CommandChangeProperty(_valueBeforeEdit, e.ChangedItem.Value,
+                delegate(object component, object v) { pd.SetValue(component, v); }, PropGrid.SelectedObject));
+            _valueBeforeEdit = e.ChangedItem.Value;
+            MainView.Invalidate();
+        }
+
+        // Mono's grid may select another row on a refresh without raising SelectedGridItemChanged.
+        private void RefreshGrid()
+        {
+            PropGrid.Refresh();
+            _valueBeforeEdit = PropGrid.SelectedGridItem == null ? null : PropGrid.SelectedGridItem.Value;
         }
         #endregion
 

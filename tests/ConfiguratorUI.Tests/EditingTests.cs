@@ -12,43 +12,10 @@ namespace ContManager.Tests
     /// </summary>
     public class EditingTests : ConfiguratorWindow
     {
-        /// <summary>
-        /// Types text into a row of the grid as the user does under Mono: a click selects the
-        /// row's item, then Enter has the item set the value and report the change. A nested row
-        /// is reached through its parents' labels; with no labels the text goes to the row the
-        /// grid holds selected.
-        /// </summary>
-        void Type(string text, params string[] path)
-        {
-            GridItem item = ui.PropGrid.SelectedGridItem;
-            if (path.Length > 0)
-            {
-                while (item.Parent != null) item = item.Parent;
-                foreach (string label in path)
-                {
-                    item.Expanded = item.Expandable;
-                    item = Child(item, label);
-                }
-                ui.PropGrid.SelectedGridItem = item;
-            }
-            object[] args = { text, null };
-            Assert.True((bool)item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() }).Invoke(item, args), item.Label);
-        }
-
-        static GridItem Child(GridItem item, string label)
-        {
-            foreach (GridItem c in item.GridItems)
-            {
-                GridItem found = c.Label == label ? c : Child(c, label);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
         void Type(BaseObjectManager m, string name, string text)
         {
             ConfiguratorUI.MainView.NavigateTo(m);
-            Type(text, name);
+            Ui.Type(ui.PropGrid, text, name);
         }
 
         DdoManager Reopen()
@@ -124,7 +91,7 @@ namespace ContManager.Tests
             DdoManager m = Drop("Модуль", 300, 400);
             Type(m, "Тип линии", "Пусковая");
             ui.UndoMenu_Click(null, null);
-            Type("4");
+            Ui.Type(ui.PropGrid, "4");
             ui.UndoMenu_Click(null, null);
             Assert.Equal(0, ((IntegerFlag)m.Model.Properties.FindByName("Кол-во выходов")).Value);
         }
@@ -313,7 +280,7 @@ namespace ContManager.Tests
             Assert.Equal(1.05f, plan.Scale, 3);
             StateDisplayStyle fire = ((StateStyleFlag)alarm.StateStyles.FindByName("ПОЖАР")).Value;
             ui.PropGrid.SelectedObject = alarm.StateStyles;
-            Type("Blue", "ПОЖАР", "Цвет элемента");
+            Ui.Type(ui.PropGrid, "Blue", "ПОЖАР", "Цвет элемента");
             ui.UndoMenu_Click(null, null);
             Assert.Equal(Color.FromArgb(255, 0, 0), fire.Color);
             ui.RedoMenu_Click(null, null);

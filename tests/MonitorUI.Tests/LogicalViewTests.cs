@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static ContManager.Tests.Ui;
@@ -82,6 +83,38 @@ namespace ContManager.Tests
             Mouse(View, "OnMouseUp", Body(b.View).X, Body(b.View).Y);
             Raise(View, "OnKeyUp", new KeyEventArgs(Keys.Delete));
             Assert.Equal(2, Doc.GetObjectsCount());
+        }
+
+        [Fact]
+        public void GridEditsUndo()
+        {
+            Mouse(View, "OnMouseDown", Body(b.View).X, Body(b.View).Y);
+            Type(ui.PropGrid, "30", "Задержка");
+            Type(ui.PropGrid, "Склад 2", "Помещение");
+            Menu("Правка", "Отменить");
+            Assert.Equal("", Row(ui.PropGrid, "Помещение").Value);
+            Menu("Правка", "Отменить");
+            Assert.Equal("5", Row(ui.PropGrid, "Задержка").Value.ToString());
+            Menu("Правка", "Повторить");
+            Assert.Equal("30", Row(ui.PropGrid, "Задержка").Value.ToString());
+            // The grid may show another row selected now; an edit there undoes to its own old value.
+            object before = Row(ui.PropGrid).Value;
+            Type(ui.PropGrid, "Склад 3");
+            Menu("Правка", "Отменить");
+            Assert.Equal(before, Row(ui.PropGrid).Value);
+        }
+
+        [Fact]
+        public void LibraryDropsElementsUndoably()
+        {
+            Assert.Equal(new[] { "Модуль", "Шлейф" }, ui.LibraryList.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+            Raise(View, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "Модуль"), 0, 300, 200, DragDropEffects.Copy, DragDropEffects.Copy));
+            Assert.Equal("Модуль", Doc.GetObject(3).Name);
+            Assert.Equal(View.LastUsedPoint, Doc.GetObject(3).View.Position);
+            Menu("Правка", "Отменить");
+            Assert.Equal(3, Doc.GetObjectsCount());
+            Menu("Правка", "Повторить");
+            Assert.Equal(4, Doc.GetObjectsCount());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using Xunit;
 
 namespace ContManager.Tests
 {
@@ -42,6 +43,45 @@ namespace ContManager.Tests
             foreach (ToolStripItem i in menu.Items)
                 if (i.Text == item) { i.PerformClick(); return; }
             throw new ArgumentException(item);
+        }
+
+        /// <summary>
+        /// A row of the grid, reached through its parents' labels; with no labels, the row the
+        /// grid holds selected.
+        /// </summary>
+        public static GridItem Row(PropertyGrid grid, params string[] path)
+        {
+            GridItem item = grid.SelectedGridItem;
+            if (path.Length == 0) return item;
+            while (item.Parent != null) item = item.Parent;
+            foreach (string label in path)
+            {
+                item.Expanded = item.Expandable;
+                item = Child(item, label);
+            }
+            return item;
+        }
+
+        static GridItem Child(GridItem item, string label)
+        {
+            foreach (GridItem c in item.GridItems)
+            {
+                GridItem found = c.Label == label ? c : Child(c, label);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Types text into a row of the grid as the user does under Mono: a click selects the
+        /// row's item, then Enter has the item set the value and report the change.
+        /// </summary>
+        public static void Type(PropertyGrid grid, string text, params string[] path)
+        {
+            GridItem item = Row(grid, path);
+            if (path.Length > 0) grid.SelectedGridItem = item;
+            object[] args = { text, null };
+            Assert.True((bool)item.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() }).Invoke(item, args), item.Label);
         }
 
         public static T Field<T>(object o, string name)
