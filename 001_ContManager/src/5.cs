@@ -189,10 +189,10 @@ namespace ContManager
                 if(_visible != value)
                 {
                     _visible = value;
+                    if(PropertyGroup != null)
+                        PropertyGroup.Visible = value;
                     if(y != null)
                     {
-                        if(PropertyGroup != null)
-                            PropertyGroup.Visible = value;
                         y(_visible);
                     }
                 }
@@ -391,9 +391,9 @@ namespace ContManager
                     p.Delete();
                 }
             }
+            selectedSet = setIdx;
             if(setIdx != -1)
             {
-                selectedSet = setIdx;
                 base[selectedSet].Visible = true;
             }
         }

@@ -133,7 +133,9 @@ namespace ContManager
             aPointToDisplay = ConfiguratorUI.MainView.PointToScreen(aPointToDisplay);
             renForm.Location = aPointToDisplay;
             renForm.TextValue = GetName();
-            renForm.ShowDialog();
+            DialogResult res = renForm.ShowDialog();
+            renForm.Dispose();
+            if (res != DialogResult.OK) return;
             CommandChange<string> cc = new CommandChange<string>(GetName(), renForm.TextValue, SetName);
             ConfiguratorUI.MainManager.AddCommand(cc);
             SetName(renForm.TextValue);

@@ -12,6 +12,7 @@ namespace ContManager
 
         public BaseObjectModel(BaseObjectManager m)
         {
+            manager = m;
             comment.Category = "_Основные";
         }
 

@@ -12,15 +12,16 @@ namespace ContManager
         public override void Write(string value)
         {
             int strLen = value.Length;
-            if (strLen > 255)
-            {
-    		    strLen = 255;
-            }
             
             Byte[] buf = { 0xFF, 0xFE, 0xFF, 0xFF };
-            buf[3] = (Byte)strLen;
+            buf[3] = (Byte)Math.Min(strLen, 255);
             
             OutStream.Write(buf, 0, 4);
+            if (strLen >= 255) // 0xFF - длина следует словом, 0xFFFF - двойным словом
+            {
+                Write(strLen < 0xFFFE ? (ushort)strLen : (ushort)0xFFFF);
+                if (strLen >= 0xFFFE) Write(strLen);
+            }
 
             for (int j = 0; j < strLen; j++)
             {

@@ -409,7 +409,7 @@ namespace ContManager
                 _value = value;
                 foreach (PortSetFolder folder in _csf)
                 {
-                    folder.ChangeSet(descriptions[_value]);
+                    folder.ChangeSet(descriptions.ContainsKey(_value) ? descriptions[_value] : -1);
                                       
                 }
                 ConfiguratorUI.MainView.Invalidate();

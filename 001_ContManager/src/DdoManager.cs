@@ -58,6 +58,7 @@ namespace ContManager
             frm.ShowDialog();
             // сохраняем результат
             Model.UnitMask = frm.Result;
+            frm.Dispose();
         }
 
         /// <summary>

@@ -78,6 +78,7 @@ namespace ContManager
             XmlDocument descrDoc = new XmlDocument();
             descrDoc.XmlResolver = null;
             descrDoc.Load(reader);
+            textReader.Close();
             PreProcess(descrDoc.DocumentElement, descrDoc);
             XmlNodeList rootChannelNode = descrDoc.DocumentElement.ChildNodes;
             // Ищем главные секции Inputs, Outputs, OutputTemplate
@@ -530,6 +531,7 @@ namespace ContManager
                         XmlDocument doc = new XmlDocument();
                         doc.XmlResolver = null;
                         doc.Load(readerChannelDescr);
+                        textReader.Close();
                         if (doc.DocumentElement.Name.CompareTo(node.Name) != 0)
                             throw new XmlException("Ошибка в обработке include. Не получается включить файл " + fileName);
                         
@@ -862,7 +864,7 @@ namespace ContManager
                 else if (node.Name.CompareTo("Param") == 0)
                 {
                     CustomFlag flag = ParseParam(node, group);
-                    if (category != string.Empty) flag.Category = category;
+                    if (category != string.Empty && flag != null) flag.Category = category;
                 }
             }
 

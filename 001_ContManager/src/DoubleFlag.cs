@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -26,17 +27,17 @@ namespace ContManager
 
             if (flagNode.Attributes["min"] != null)
             {
-                MinValue = Double.Parse(flagNode.Attributes["min"].Value);
+                MinValue = Double.Parse(flagNode.Attributes["min"].Value, CultureInfo.InvariantCulture);
             }
 
             if (flagNode.Attributes["max"] != null)
             {
-                MaxValue = Double.Parse(flagNode.Attributes["max"].Value);
+                MaxValue = Double.Parse(flagNode.Attributes["max"].Value, CultureInfo.InvariantCulture);
             }
 
             if (flagNode.Attributes["default"] != null)
             {
-                Value = Double.Parse(flagNode.Attributes["default"].Value);
+                Value = Double.Parse(flagNode.Attributes["default"].Value, CultureInfo.InvariantCulture);
             }      
         }
 
@@ -57,7 +58,7 @@ namespace ContManager
             }
             set
             {
-                _value = value;
+                _value = Math.Max(minValue, Math.Min(maxValue, value)); // границы из описания
             }
         }
 

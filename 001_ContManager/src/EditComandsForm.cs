@@ -300,7 +300,7 @@ namespace ContManager
                 if (comboCommand.SelectedIndex < (comboCommand.Items.Count - 1))
                 {
                     ItemCommand ic = (ItemCommand)comboCommand.SelectedItem;
-                    if (!IsCommandAlreadyAdded(ic.Code))
+                    if (!IsCommandAlreadyAdded(ic.Code, _selectedDevice))
                         listCommands.Items.Add(new Instruction(ic.Code, _selectedDevice));
                 }
                 else
@@ -308,7 +308,7 @@ namespace ContManager
                     // The numeric field is limited to 0..0xFFFF, so the cast to ushort cannot
                     // overflow.
                     ushort customCmdCode = (ushort)numericCustomCmd.Value;
-                    if (!IsCommandAlreadyAdded(customCmdCode))
+                    if (!IsCommandAlreadyAdded(customCmdCode, _selectedDevice))
                         listCommands.Items.Add(new Instruction(customCmdCode,
                             _selectedDevice));
                 }
@@ -316,15 +316,15 @@ namespace ContManager
         }
 
         /// <summary>
-        /// Matches on code alone, so the same code is rejected even for a different device. A
-        /// rejected add shows no message.
+        /// Matches on code and device, so the same code may go to another device. A rejected add
+        /// shows no message.
         /// </summary>
-        public bool IsCommandAlreadyAdded(ushort cmdCode)
+        public bool IsCommandAlreadyAdded(ushort cmdCode, DdoManager device)
         {
             bool res = false;
             foreach (Instruction instr in listCommands.Items)
             {
-                if (instr.Code == cmdCode)
+                if (instr.Code == cmdCode && instr.Item == device)
                 {
                     res = true;
                     break;

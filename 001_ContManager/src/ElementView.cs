@@ -84,6 +84,8 @@ namespace ContManager
 			Graphics grForeManager = System.Drawing.Graphics.FromHwnd(han);
             Font titleFont = new Font( "Tahoma Bold", KModelNameTextSize );
             Size textSize = grForeManager.MeasureString( ObjectTypeName, titleFont ).ToSize();
+            grForeManager.Dispose();
+            titleFont.Dispose();
             pos.Offset( KModelLeftExtent + textSize.Width + 5 + inFolderWidth, 0 );
             OutputFolder.MoveTo( pos );
             int outFolderWivth = OutputFolder.Size.Width;
@@ -163,6 +165,10 @@ namespace ContManager
             Brush brushObjTypeName=new SolidBrush(ModelNameColor);
             e.Graphics.DrawString( NameToDraw, titleFont, TextUtils.TextBrush, modelNameFinalPosition );
             e.Graphics.DrawString(ObjectTypeName, typeNameFont, brushObjTypeName, object_type_name_position);
+            rectBrush.Dispose();
+            brushObjTypeName.Dispose();
+            titleFont.Dispose();
+            typeNameFont.Dispose();
             // Let the subcomponents draw themselves
             base.Draw( e, aDrawingParams );
         }

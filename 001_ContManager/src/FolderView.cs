@@ -206,6 +206,8 @@ namespace ContManager
             Graphics gr = Graphics.FromHwnd(wnd);
             Font ft = new Font("Tahoma", KFolderTextHeight);
             Size sz = gr.MeasureString(Name, ft).ToSize();
+            gr.Dispose();
+            ft.Dispose();
             int maxSize = sz.Width;
             
             int i=_portsStartIdx;
@@ -296,7 +298,9 @@ namespace ContManager
             StringFormat stringFormat = new StringFormat();
             stringFormat.LineAlignment = StringAlignment.Center;
             aDrawingParams.GlobalRectToDrawRect(ref mtsBounds);
-            e.Graphics.DrawString(Name, mtsFont, Brushes.Black, mtsBounds);
+            e.Graphics.DrawString(Name, mtsFont, Brushes.Black, mtsBounds, stringFormat);
+            mtsFont.Dispose();
+            stringFormat.Dispose();
 
         }
 

@@ -495,12 +495,12 @@ public class GenericView: Panel
             }
         else if ((_scrollDirection & ScrollDirection.ERight) == ScrollDirection.ERight)
             {
-                this.HorizontalScroll.Value += KScrollAmount;
+                this.HorizontalScroll.Value = Math.Min(this.HorizontalScroll.Value + KScrollAmount, this.HorizontalScroll.Maximum);
             }
             
             if ((_scrollDirection & ScrollDirection.EDown) == ScrollDirection.EDown)
             {
-                this.VerticalScroll.Value += KScrollAmount;
+                this.VerticalScroll.Value = Math.Min(this.VerticalScroll.Value + KScrollAmount, this.VerticalScroll.Maximum);
             }
             else if ((_scrollDirection & ScrollDirection.EUp) == ScrollDirection.EUp)
             {
@@ -623,6 +623,11 @@ public class GenericView: Panel
             _isControlPressed = false;
         }
         base.OnKeyUp(e);
+    }
+    protected override void OnLostFocus(EventArgs e)
+    {
+        _isControlPressed = false; // Ctrl могли отпустить в другом окне
+        base.OnLostFocus(e);
     }
     protected override void OnKeyDown(KeyEventArgs e)
     {

@@ -238,6 +238,7 @@ namespace ContManager
             myRectToDraw.Height += 2 * FrameExtent;
             aDrawingParams.GlobalRectToDrawRect(ref myRectToDraw);
             e.Graphics.DrawRectangle(testPen, myRectToDraw);
+            testPen.Dispose();
         }
         public override Point Position
         {

@@ -339,7 +339,7 @@ namespace ContManager
         {
             if (chanNode.Name.Equals(KInputTag))
             {
-                if (!Name.Equals(ModelName))
+                if (Name.Equals(ModelName))
                 {
                     if (chanNode.Attributes[KNameAttr] != null)
                         Name = chanNode.Attributes[KNameAttr].Value;

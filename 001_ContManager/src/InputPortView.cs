@@ -35,12 +35,14 @@ namespace ContManager
         {
             SelectObjectForm f = new SelectObjectForm(_displayedCnt);
             f.ShowDialog();
+            f.Dispose();
         }
 
         public override void OnMouseDoubleClick(MouseEventArgs e, Point realPoint)
         {
             SelectObjectForm f = new SelectObjectForm(_displayedCnt);
             f.ShowDialog();
+            f.Dispose();
         }
 
         public InputPort DisplayingChannel
@@ -78,6 +80,7 @@ namespace ContManager
             iconRect.Inflate(1, 2);
             iconRect.Offset(-1, 0);
             e.Graphics.FillRectangle(iconBkBrush, iconRect);
+            iconBkBrush.Dispose();
 
             InputPortDrawHelper.Instance.DrawIcon(e, iconPos, _displayedCnt.Merging);
 

@@ -21,7 +21,7 @@ namespace ContManager
             set 
             { 
                 _startPoint = value;
-                MoveTo(value);
+                UpdateSizeAndPositionAccordingToPoints();
             }
         }
 
@@ -65,6 +65,7 @@ namespace ContManager
             Point p2 = EndPoint;
             aDrawingParams.GlobalPointToDrawPoint(ref  p2);
             e.Graphics.DrawLine(myPen, p1, p2);
+            myPen.Dispose();
    
             base.Draw(e, aDrawingParams);
         }
@@ -74,10 +75,10 @@ namespace ContManager
             Point pEnd = EndPoint;
             Point pStart = StartPoint;
             double a, b, c, distance;
-            int x_min = Math.Min(pStart.X, pEnd.X);
-            int y_min = Math.Min(pStart.Y, pEnd.Y);
-            int x_max = Math.Max(pEnd.X, pStart.X);
-            int y_max = Math.Max(pEnd.Y, pStart.Y);
+            int x_min = Math.Min(pStart.X, pEnd.X) - RadValue;
+            int y_min = Math.Min(pStart.Y, pEnd.Y) - RadValue;
+            int x_max = Math.Max(pEnd.X, pStart.X) + RadValue;
+            int y_max = Math.Max(pEnd.Y, pStart.Y) + RadValue;
             a = (pEnd.Y - pStart.Y);
             b = (-(pEnd.X - pStart.X));
             c = -b * pStart.Y - a * pStart.X;

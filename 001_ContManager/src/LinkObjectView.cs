@@ -95,6 +95,7 @@ namespace ContManager
             }
             e.Graphics.FillPolygon(aSolidBrush, linkArrowPoints, System.Drawing.Drawing2D.FillMode.Winding);
             e.Graphics.DrawPolygon(Pens.Black, linkArrowPoints);
+            aSolidBrush.Dispose();
             DrawText(e, aDrawingParams);
         }
 
@@ -166,7 +167,7 @@ namespace ContManager
             aPointToDisplay = ConfiguratorUI.MainView.PointToScreen(aPointToDisplay);
             renForm.Location = aPointToDisplay;
             renForm.TextValue = GetDisplayName();
-            renForm.ShowDialog();
+            if (renForm.ShowDialog() != DialogResult.OK) return;
             CommandChange<string> cc = new CommandChange<string>(GetDisplayName(), renForm.TextValue, SetName);
             ConfiguratorUI.MainManager.AddCommand(cc);
             SetName(renForm.TextValue);

@@ -294,6 +294,7 @@ namespace ContManager
                     AddObject(cl);
                     cl.View.MoveOnDistance(moveTOBufferPoint);
                 }
+                AddCommand(new CommandCreate(clonedobjects));
 
                //восстанавливаем соединения
                for (int n = 0; n < origObjects.Length; n++) //бежим по всем объектам в группе
@@ -455,6 +456,7 @@ namespace ContManager
             doc.XmlResolver = null;
             doc.Load(path);
             XmlNodeList dataF = doc.DocumentElement.ChildNodes;
+            List<BaseObjectManager> loaded = new List<BaseObjectManager>(); // по порядку объектов в файле
             
             //генератор версии
             if (doc.DocumentElement.Attributes[KGeneratorVerAttribute] != null)
@@ -493,6 +495,7 @@ namespace ContManager
                                     AddObject(manager);
                                 }
                             }
+                            loaded.Add(manager);
                         }
                     }
                 }
@@ -503,9 +506,9 @@ namespace ContManager
                     foreach (XmlNode xnode2 in xnode1.ChildNodes)
                     {
                         // Если это объект
-                        if (xnode2.Name.Equals(KConInfoTag))
+                        if (xnode2.Name.Equals(KConInfoTag) && loaded[i] != null)
                         {
-                            Controllers[i].LoadConnections(xnode2);
+                            loaded[i].LoadConnections(xnode2);
                         }
                         i++;
                     }

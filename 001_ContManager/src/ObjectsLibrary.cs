@@ -35,6 +35,9 @@ namespace ContManager
 		public void Update()
 		{
             _list.Clear();
+            filePath.Clear();
+            prototypes.Clear();
+            objectNames.Clear();
 			DirectoryInfo dInfo = new DirectoryInfo(PathTools.DescriptionsFolder);
 			FileInfo[] files=null;
 			try
@@ -77,8 +80,10 @@ namespace ContManager
             XmlReader referenceFile = XmlReader.Create(new XmlTextReader(path) { XmlResolver = null }, settings);
             XmlDocument doc = new XmlDocument();
             doc.Load(referenceFile);
+            referenceFile.Close();
 			
 			ii=0;
+			bool visible = true;
 
 			XmlNodeList dataF = doc.DocumentElement.ChildNodes;
 			foreach (XmlNode xnode1 in dataF)
@@ -87,19 +92,8 @@ namespace ContManager
 				{
                      if (xnode1.Attributes["Visible"] != null)
                     {
-                        if (xnode1.Attributes["Visible"].Value == "0")
-                        {
-                            return false;
-                        }
-                        else
-                        {
-                            return true;
-                        }
+                        visible = xnode1.Attributes["Visible"].Value != "0";
                      }
-                    else
-                    {
-                        return true;
-                    }
                 }
 				if (xnode1.Name.Equals("StaticSection"))
 				{
@@ -123,7 +117,7 @@ namespace ContManager
 					} 
 				}
 			}
-			return true;
+			return visible;
 		}
 
 		public void CreateNewObject(string objectName, Point position)

@@ -162,17 +162,17 @@ namespace ContManager
 
         public void AddInstruction(DdoManager device, UInt16 code)
         {
-            if(!IsCommandAlreadyAdded(code))
+            if(!IsCommandAlreadyAdded(code, device))
                 _instructions.Add(new Instruction(code, device));
         }
 
-        public bool IsCommandAlreadyAdded(UInt16 cmdCode)
+        public bool IsCommandAlreadyAdded(UInt16 cmdCode, DdoManager device)
         {
             bool result = false;
 
             foreach (Instruction curCmd in _instructions)
             {
-                if (curCmd.Code == cmdCode)
+                if (curCmd.Code == cmdCode && curCmd.Item == device)
                 {
                     result = true;
                     break;
@@ -184,7 +184,7 @@ namespace ContManager
 
         public void AddInstruction(Instruction instr)
         {
-            if (!IsCommandAlreadyAdded(instr.Code))
+            if (!IsCommandAlreadyAdded(instr.Code, instr.Item))
                 _instructions.Add(instr);
         }
 

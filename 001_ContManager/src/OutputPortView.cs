@@ -132,7 +132,7 @@ namespace ContManager
 
 			renameForm.Location = screenPoint;
 			renameForm.TextValue = this._displayedCnt.Name;
-			renameForm.ShowDialog();
+			if (renameForm.ShowDialog() != DialogResult.OK) return;
 
 			CommandChange<string> command = new CommandChange<string>(this._displayedCnt.Name, renameForm.TextValue, new CommandChange<string>.ChangeDelegate(this._displayedCnt.SetName));
 			ConfiguratorUI.MainManager.AddCommand(command);
@@ -190,6 +190,8 @@ namespace ContManager
 
 				aDrawingParams.GlobalPointToDrawPoint(ref textOffset);
 				e.Graphics.DrawString(this._displayedCnt.Name, f, TextUtils.TextBrush, textOffset);
+				f.Dispose();
+				format.Dispose();
 			}
 
 			if (_dragLinkPoint != null)

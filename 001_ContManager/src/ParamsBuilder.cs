@@ -112,7 +112,7 @@ namespace ContManager
             mask >>= upperShift + offsetIdx;
             mask <<= offsetIdx;
             result &= (byte)~mask;
-            byte newBits = (byte)((byte)val << offsetIdx);
+            byte newBits = (byte)(((byte)val << offsetIdx) & mask);
             result |= newBits;
             return result;
         }

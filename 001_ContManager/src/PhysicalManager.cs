@@ -90,6 +90,7 @@ namespace ContManager
             
             XmlDocument doc = new XmlDocument();
             doc.Load(reader);
+            textReader.Close();
 
             XmlNodeList rootNodes = doc.DocumentElement.ChildNodes;
             foreach (XmlNode curNode in rootNodes)

@@ -92,6 +92,8 @@ namespace ContManager
 			e.Graphics.DrawRectangle(Pens.LightGray, textRect);
 			aDrawingParams.GlobalPointToDrawPoint(ref srcTextPoint);
 			e.Graphics.DrawString(Manager.RelatedOutput.Name, f, Brushes.DarkSlateGray, srcTextPoint);
+			b1.Dispose();
+			f.Dispose();
 
             base.Draw(e, aDrawingParams);
         }

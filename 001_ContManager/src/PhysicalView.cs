@@ -85,13 +85,13 @@ namespace ContManager
                 ClickToGlobalCoords( ref point );
                 lastUsedPoint = point;
 
-                int idx = Int32.Parse(selected_item_idx);
+                int idx;
+                if (!Int32.TryParse(selected_item_idx, out idx)) return;
                 PhysicalManager newObject = ConfiguratorUI.PhysObjectsList.GetPointManager(idx);
-                
-                newObject.View.MoveTo(point);
 
                 if (newObject != null)
                 {
+                    newObject.View.MoveTo(point);
                     SelectedPlan.AddObject(newObject);
                     if (DroppedSucessfullyHandler != null) 
                         DroppedSucessfullyHandler(newObject);

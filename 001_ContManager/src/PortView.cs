@@ -93,6 +93,8 @@ namespace ContManager
 			Font f = new Font("Tahoma", fontSize);
 			Size textSize = g.MeasureString(this.PortName, f, KMaxTextWidth, format).ToSize();
 			g.Dispose();
+			f.Dispose();
+			format.Dispose();
 
 			return new Size(textSize.Width + 2 * TextMargin + TriangleSide / 2, System.Math.Max(linkHeight, textSize.Height + 2 * TextMargin));
 		}
@@ -142,6 +144,8 @@ namespace ContManager
 
 			aDrawingParams.GlobalRectToDrawRect(ref textRect);
 			e.Graphics.DrawString(this.PortName, f, Brushes.Black, textRect, format);
+			f.Dispose();
+			format.Dispose();
 		}
 
 		protected bool isPhysical = true;

@@ -144,7 +144,7 @@ namespace ContManager
         private void outChannelsList_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             int index = inChannelsList.IndexFromPoint(e.X, e.Y);
-            if (index < 0) return;
+            if (index < 0 || selectedInputsList.Items.Contains(inChannelsList.Items[index])) return;
             selectedInputsList.Items.Add(inChannelsList.Items[index]);
             // Repaints the middle list so the newly selected input turns light grey.
             inChannelsList.Refresh();

@@ -264,9 +264,9 @@ namespace ContManager
 				{
 					AppendList(fileStream, (InputPort)p, inCnt);
 				}
-				else
+				else if( p.Visible )
 				{
-					// входные группы портов
+					// входные группы портов (скрытые не индексируются и не компилируются)
 					i = 0;
 					inCnt++;
 					foreach( InputPort subPort in p )
@@ -402,7 +402,10 @@ namespace ContManager
 						ac.Process();
 						ac.UpdateModelConf();
 					}
-					catch { }
+					catch ( Exception ex )
+					{
+						MessageBox.Show( "Ошибка в параметрах элемента \"" + model.Name + "\".\n" + ex.Message );
+					}
 				}
 				else
 				{
@@ -493,7 +496,7 @@ namespace ContManager
 			for( int j = 0; j < ic.OutputsCount(); j++ )
 			{
 				OutputPort outPort = ic.Output( j );
-				if( outPort.ElementModel.UnitType == string.Empty) continue;
+				if( outPort.ElementModel.UnitType == string.Empty || !outputIndices.ContainsKey( outPort ) ) continue;
 
 				int unitN = ConfiguratorUI.MainManager.Controllers.IndexOf( outPort.ElementModel.Manager );
 				int chOut = GetOutChannelIndex( outPort );

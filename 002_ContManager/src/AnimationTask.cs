@@ -58,6 +58,8 @@ namespace ContManager
         int xInc;
         int yInc;
         Point currentPosition;
+        Point finalPosition;
+        int framesLeft;
 
         public PointAnimationTask(int taskId, SetPointDelegate spd, Point startPoint, Point finalPoint, int framesCount, int delay)
             : base(taskId, delay, framesCount)
@@ -66,12 +68,15 @@ namespace ContManager
             xInc = (finalPoint.X - startPoint.X) / framesCount;
             yInc = (finalPoint.Y - startPoint.Y) / framesCount;
             currentPosition = startPoint;
+            finalPosition = finalPoint;
+            framesLeft = framesCount;
         }
 
         public override void Animate()
         {
             currentPosition.X += xInc;
             currentPosition.Y += yInc;
+            if (--framesLeft == 0) currentPosition = finalPosition; // последний кадр - точно в конечную точку
             _funcDelegate(currentPosition);
         }
     }
@@ -83,6 +88,8 @@ namespace ContManager
 
         int xInc;
         int curVal;
+        int finalValue;
+        int framesLeft;
 
         public IntAnimationTask(int taskId, SetIntDelegate spd, int startVal, int finalVal, int framesCount, int delay)
             : base(taskId, delay, framesCount)
@@ -90,11 +97,14 @@ namespace ContManager
             _funcDelegate = spd;
             xInc = (finalVal - startVal) / framesCount;
             curVal = startVal;
+            finalValue = finalVal;
+            framesLeft = framesCount;
         }
 
         public override void Animate()
         {
             curVal += xInc;
+            if (--framesLeft == 0) curVal = finalValue; // последний кадр - точно конечное значение
             _funcDelegate(curVal);
         }
     }

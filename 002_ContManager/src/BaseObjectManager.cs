@@ -122,7 +122,9 @@ namespace ContManager
 
 			frm.Location = tempLoc;
 			frm.TextValue = GetName();
-			frm.ShowDialog();
+			DialogResult res = frm.ShowDialog();
+			frm.Dispose();
+			if (res != DialogResult.OK) return;
 
 			CommandChange<String> newCommand =
 			  new CommandChange<String>(this.GetName(),

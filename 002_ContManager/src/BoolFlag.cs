@@ -11,6 +11,8 @@ namespace ContManager
         public BoolFlag(string new_name, string group, bool value) : base()
         {
             name = new_name;
+            Category = group;
+            _value = value;
         }
 
         public override PropertyDescriptor GetNewPropertyDescriptor(Attribute[] attributes)

@@ -1,6 +1,6 @@
 /*
- * Writes a string as four header bytes, the last one holding the length, followed by two bytes per
- * character, low byte first; strings longer than 255 characters are cut to 255.
+ * Writes a string as four header bytes, the last one holding the length (0xFF: a word follows, and
+ * after a word of 0xFFFF a double word), followed by two bytes per character, low byte first.
  */
 using System;
 using System.IO;
@@ -16,10 +16,14 @@ namespace ContManager
         public override void Write(String value)
         {
             int nLength = value.Length;
-            if (nLength > 255) nLength = 255;
             byte[] bStrHeader = new byte[4] { 0xFF, 0xFE, 0xFF, 0xFF };
-            bStrHeader[3] = (byte)(nLength);
+            bStrHeader[3] = (byte)Math.Min(nLength, 255);
             OutStream.Write(bStrHeader, 0, 4);
+            if (nLength >= 255)
+            {
+                Write(nLength < 0xFFFE ? (ushort)nLength : (ushort)0xFFFF);
+                if (nLength >= 0xFFFE) Write(nLength);
+            }
 
             for (int i = 0; i < nLength; i++)
             {

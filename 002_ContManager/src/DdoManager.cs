@@ -104,7 +104,7 @@ namespace ContManager
 					{
 						Match mm = xtemp.Match(confData, currentPos);
 						string val = mm.Groups[1].Value;
-						currentPos += mm.Length;
+						currentPos = mm.Index + mm.Length;
 						// write byte, word or dword value to array
 						if (val.Length <= 2)
 						{
@@ -185,6 +185,7 @@ namespace ContManager
 			
 			XmlDocument list = new XmlDocument();
 			list.Load(reader);
+			textReader.Close();
 			
 			XmlNodeList moduleRoot = list.DocumentElement.ChildNodes;
 
@@ -494,6 +495,7 @@ namespace ContManager
             XmlReader reader = XmlReader.Create(textReader, settings);
 			XmlDocument list = new XmlDocument();
 			list.Load(reader);
+			textReader.Close();
 			
 			XmlNodeList moduleRoot = list.DocumentElement.ChildNodes;
 
@@ -518,6 +520,7 @@ namespace ContManager
             XmlReader reader = XmlReader.Create(textReader, settings);
             XmlDocument list = new XmlDocument();
 			list.Load(reader);
+			textReader.Close();
 			
 			XmlNodeList moduleRoot = list.DocumentElement.ChildNodes;
 

@@ -103,7 +103,7 @@ namespace ContManager
           byte[] _answer = new byte[KAnswerPacketLen];
           int read = _port.Read(_answer, KAnswerPacketLen);
           LogTools.Log(String.Format("** SendRecv ** прочитано: {0} ", read));
-          if (GetCRC16(_answer, read, KCrcStartVal) == (UInt16)0)
+          if (read > 2 && GetCRC16(_answer, read, KCrcStartVal) == (UInt16)0)
           {
             for (int j = 0; j < read - 2 && j < answer.Length; j++)
             {
@@ -410,7 +410,7 @@ namespace ContManager
           int code = b % 4;
           if (procdIndex < deviceListToUpdate.Count)
           {
-            if (Form.ActiveForm == null)
+            if (Application.OpenForms.Count == 0)
               return false;
             log.AddEvent(deviceListToUpdate[procdIndex], (EventType)code);
           }

@@ -105,28 +105,28 @@ namespace ContManager
             if(comboCommand.SelectedIndex<comboCommand.Items.Count-1)
             {
                ItemCommand cItem = (ItemCommand)comboCommand.SelectedItem;
-               if(!IsCommandAlreadyAdded(cItem.Code))
+               if(!IsCommandAlreadyAdded(cItem.Code, _selectedDevice))
                    listCommands.Items.Add(new Instruction(cItem.Code,_selectedDevice));
             }
             else
             {
                // The numeric field allows at most 65535, so this cast to ushort always fits.
                ushort cmdCode = (ushort)numericCustomCmd.Value;
-               if(!IsCommandAlreadyAdded(cmdCode))
+               if(!IsCommandAlreadyAdded(cmdCode, _selectedDevice))
                    listCommands.Items.Add(new Instruction(cmdCode, _selectedDevice));
             }
         }
 
         /// <summary>
-        /// Duplicates are judged by command code alone. A code already listed for one device is
-        /// refused for every other device too.
+        /// Duplicates are judged by command code and device. A code already listed for one device
+        /// may still go to another.
         /// </summary>
-        public bool IsCommandAlreadyAdded(ushort cmdCode)
+        public bool IsCommandAlreadyAdded(ushort cmdCode, DdoManager device)
         {
             bool found = false;
             foreach(Instruction item in listCommands.Items)
             {
-                if(item.Code==cmdCode)
+                if(item.Code==cmdCode && item.Item==device)
                 {
                    found = true;
                    break;

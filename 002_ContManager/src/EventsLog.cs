@@ -63,7 +63,7 @@ namespace ContManager
         {
             if (_grid.SelectedRows.Count > 0)
             {
-                SysEvent se = _events[_grid.SelectedRows[0].Index];
+                SysEvent se = (SysEvent)_grid.SelectedRows[0].Tag; // строки можно отсортировать
                 MonitorUI.MainPhysicalView.NavigateTo(se.target);
             }
         }
@@ -101,7 +101,10 @@ namespace ContManager
                     break;
             }
             string time = DateTime.Now.ToShortTimeString(); 
-            _grid.Rows.Add(new string[] {"", time, dm.RelatedOutput.Name, type});
+            DataGridViewRow row = new DataGridViewRow();
+            row.CreateCells(_grid, new string[] {"", time, dm.RelatedOutput.Name, type});
+            row.Tag = _events[_events.Count - 1];
+            _grid.Rows.Add(row);
 
             
         }

@@ -252,7 +252,7 @@ namespace ContManager
         {
             if (chanNode.Name.Equals(KInputTag))
             {
-                if (!Name.Equals(ModelName) && chanNode.Attributes[KNameAttr] != null)
+                if (Name.Equals(ModelName) && chanNode.Attributes[KNameAttr] != null)
                     Name = chanNode.Attributes[KNameAttr].Value;
                 if (chanNode.Attributes[KMergeAttr] != null)
                     this.Merging=(MergeType)Convert.ToInt32(chanNode.Attributes[KMergeAttr].Value);

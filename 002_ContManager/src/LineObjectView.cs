@@ -16,7 +16,7 @@ namespace ContManager
       set
       {
         _startPoint = value;
-        MoveTo(value);
+        UpdateSizeAndPositionAccordingToPoints();
       }
     }
 
@@ -64,6 +64,7 @@ namespace ContManager
       aDrawingParams.GlobalPointToDrawPoint(ref endPoint);
 
       e.Graphics.DrawLine(pen, startPoint, endPoint);
+      pen.Dispose();
 
       base.Draw(e, aDrawingParams);
     }
@@ -74,10 +75,10 @@ namespace ContManager
       Point B = this.StartPoint;
       double a, b, c, dist;
 
-      var xmin = Math.Min(B.X, A.X);
-      var xmax = Math.Max(A.X, B.X);
-      var ymin = Math.Min(B.Y, A.Y);
-      var ymax = Math.Max(A.Y, B.Y);
+      var xmin = Math.Min(B.X, A.X) - RadValue;
+      var xmax = Math.Max(A.X, B.X) + RadValue;
+      var ymin = Math.Min(B.Y, A.Y) - RadValue;
+      var ymax = Math.Max(A.Y, B.Y) + RadValue;
 
       a = ((double)(A.Y - B.Y));
       b = -((double)(A.X - B.X));

@@ -91,6 +91,7 @@ namespace ContManager
 
             e.Graphics.FillEllipse(sb, r);
             e.Graphics.DrawEllipse(Pens.Black, r);            
+            sb.Dispose();
             DrawText(e, aDrawingParams);
         }
 
@@ -151,6 +152,9 @@ namespace ContManager
             e.Graphics.DrawRectangle(Pens.LightGray, r);
 
             e.Graphics.DrawString(GetDisplayName(), addFont, sb, r, sf);
+            sb.Dispose();
+            addFont.Dispose();
+            sf.Dispose();
         }
 
         private Rectangle _precachedTextRect = new Rectangle();
@@ -204,7 +208,7 @@ namespace ContManager
             p = MonitorUI.MainView.PointToScreen(p);
             rn.Location = p;
             rn.TextValue = PointName;
-            rn.ShowDialog();
+            if (rn.ShowDialog() != DialogResult.OK) return;
             CommandChange<String> lpChange = new CommandChange<string>(PointName, rn.TextValue, SetName);
             MonitorUI.MainManager.AddCommand(lpChange);
             PointName = rn.TextValue;

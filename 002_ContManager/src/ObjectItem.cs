@@ -951,6 +951,12 @@ namespace ContManager
 		}
 	
 
+		protected override void OnLostFocus(EventArgs e)
+		{
+			IsControlPressed = false; // Ctrl могли отпустить в другом окне
+			base.OnLostFocus(e);
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			if ( e.KeyCode == Keys.ControlKey )
@@ -993,10 +999,10 @@ namespace ContManager
 					HorizontalScroll.Value = 0;
 			}
 			else if ((_scrollDirection & ScrollDirection.ERight) == ScrollDirection.ERight)
-				HorizontalScroll.Value += KScrollAmount;
+				HorizontalScroll.Value = Math.Min(HorizontalScroll.Value + KScrollAmount, HorizontalScroll.Maximum);
 
 			if ((_scrollDirection & ScrollDirection.EDown) == ScrollDirection.EDown)
-				VerticalScroll.Value += KScrollAmount;
+				VerticalScroll.Value = Math.Min(VerticalScroll.Value + KScrollAmount, VerticalScroll.Maximum);
 			else if ((_scrollDirection & ScrollDirection.EUp) == ScrollDirection.EUp)
 			{
 				if (VerticalScroll.Value > KScrollAmount)

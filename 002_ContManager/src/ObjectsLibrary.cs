@@ -30,6 +30,9 @@ namespace ContManager
         public void Update()
         {
             _list.Clear();
+            filePath.Clear();
+            prototypes.Clear();
+            objectNames.Clear();
             DirectoryInfo diLibrary = new DirectoryInfo(KLibraryDir);
             FileInfo[] files = null;
             try
@@ -64,15 +67,16 @@ namespace ContManager
             XmlDocument f = new XmlDocument();
             f.XmlResolver = null;
             f.Load(xmlreader);
+            textReader.Close();
             XmlNodeList list = f.DocumentElement.ChildNodes;
+            bool visible = true;
             foreach (XmlNode n in list)
             {
                 if (n.Name.Equals("VisualProperties"))
                 {
                     if (n.Attributes["Visible"] != null)
                         if (n.Attributes["Visible"].Value == "0")
-                            return false;
-                    return true;
+                            visible = false;
                 }
                 if (n.Name.Equals("StaticSection"))
                 {
@@ -89,7 +93,7 @@ namespace ContManager
                 }
             }
 
-            return true;
+            return visible;
         }
         public void CreateNewObject(string objectName, Point position)
         {

@@ -109,16 +109,16 @@ namespace ContManager
 
         public void AddInstruction(DdoManager device, UInt16 code)
         {
-            if (!IsCommandAlreadyAdded(code))
+            if (!IsCommandAlreadyAdded(code, device))
                 _instructions.Add(new Instruction(code, device));
         }
 
-        public bool IsCommandAlreadyAdded(UInt16 cmdCode)
+        public bool IsCommandAlreadyAdded(UInt16 cmdCode, DdoManager device)
         {
             bool res = false;
             foreach (Instruction instr in _instructions)
             {
-                if (instr.Code == cmdCode)
+                if (instr.Code == cmdCode && instr.Item == device)
                 {
                     res = true;
                     break;
@@ -129,7 +129,7 @@ namespace ContManager
 
         public void AddInstruction(Instruction instr)
         {
-            if (!IsCommandAlreadyAdded(instr.Code))
+            if (!IsCommandAlreadyAdded(instr.Code, instr.Item))
                 _instructions.Add(instr);
         }
 

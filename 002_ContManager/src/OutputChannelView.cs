@@ -65,7 +65,7 @@ namespace ContManager
             pos = MonitorUI.MainView.PointToScreen(pos);
             rf.Location = pos;
             rf.TextValue = _displayedCnt.Name;
-            rf.ShowDialog();
+            if (rf.ShowDialog() != DialogResult.OK) return;
 
             CommandChange<String> cmd = new CommandChange<String>(_displayedCnt.Name, rf.TextValue, _displayedCnt.SetName);
             MonitorUI.MainManager.AddCommand(cmd);
@@ -104,6 +104,8 @@ namespace ContManager
                 e.Graphics.DrawRectangle(Pens.LightGray, r);
                 aDrawingParams.GlobalPointToDrawPoint(ref textOutPos);
                 e.Graphics.DrawString(_displayedCnt.Name, font, Brushes.DarkSlateGray, textOutPos);               
+                font.Dispose();
+                format.Dispose();
             }
 
             if (olv != null)

@@ -124,6 +124,7 @@ namespace ContManager
             System.Xml.XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(xmlDoc);
+            textReader.Close();
 
             XmlNodeList lst = doc.DocumentElement.ChildNodes;
             foreach (XmlNode nd in lst)

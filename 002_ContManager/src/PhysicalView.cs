@@ -101,7 +101,8 @@ namespace ContManager
 
                 lastUsedPoint = dropPointClient;
 
-                int idxToAdd = Int32.Parse(indxStr);
+                int idxToAdd;
+                if (!Int32.TryParse(indxStr, out idxToAdd)) return;
                 if ((idxToAdd >= 0) && (idxToAdd < MonitorUI.MainManager.GetObjectsCount()))
                 {
                     DdoManager ddoToAdd = (DdoManager)MonitorUI.MainManager.GetObject(idxToAdd);

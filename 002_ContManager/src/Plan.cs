@@ -20,6 +20,7 @@ namespace ContManager
     public Plan(string name, string imagePath)
     {
       _img = Image.FromFile(imagePath);
+      _imgPath = imagePath;
       _name = name;
     }
 
@@ -31,6 +32,7 @@ namespace ContManager
     }
 
     private Image _img;
+    private string _imgPath;
     public Image PlanImage
     {
       get { return _img; }
@@ -108,6 +110,7 @@ namespace ContManager
 
     public bool RemoveObject(PhysicalManager o)
     {
+      o.RelatedOutput.StateChanged -= this.Model_StateChanged;
       return _objects.Remove(o);
     }
 
@@ -130,6 +133,7 @@ namespace ContManager
       rootNode.Attributes.Append(a);
 
       a = doc.CreateAttribute(KPlanImagePathAttr);
+      a.Value = _imgPath;
       rootNode.Attributes.Append(a);
 
       a = doc.CreateAttribute(KScaleAttr);
@@ -164,6 +168,7 @@ namespace ContManager
             throw new FileNotFoundException("Изображение не найдено: " + path);
           }
           PlanImage = img;
+          _imgPath = tryPath;
         }
 
         if (pNode.Attributes[KScaleAttr] != null)

@@ -40,7 +40,7 @@ namespace ContManager
 
         public void SetState(string message)
         {
-            if(Form.ActiveForm == null)
+            if(Application.OpenForms.Count == 0)
                 return;
 
             if(_state.InvokeRequired)

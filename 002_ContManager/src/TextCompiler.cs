@@ -226,7 +226,7 @@ namespace ContManager
 			int totalLength = model.ConfigurationData.Length + 2;
 
 			// divergence on 4 byte margin
-			if ((model.ConfigurationData.Length + 2) != 0)
+			if ((model.ConfigurationData.Length + 2) % 4 != 0)
 			{
 				totalLength += (4 - (model.ConfigurationData.Length + 2) % 4);
 			}

@@ -31,6 +31,7 @@ namespace ContManager
      {
           SelectObjectForm m = new SelectObjectForm(_displayedCnt);
           m.ShowDialog();
+          m.Dispose();
      }
 
      public InputChannel DisplayingChannel
@@ -69,6 +70,7 @@ namespace ContManager
          e.Graphics.FillRectangle(b, r);
          e.Graphics.DrawRectangle(Pens.Black, r);
          InputChannelDrawHelper.Instance.DrawIcon(e, pt, _displayedCnt.Merging);
+         b.Dispose();
          base.Draw(e, aDrawingParams); 
      }
 

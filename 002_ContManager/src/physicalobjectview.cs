@@ -120,6 +120,11 @@ namespace ContManager
 
                 aDrawingParams.GlobalPointToDrawPoint(ref pt_text);
                 e.Graphics.DrawString(this.Manager.RelatedOutput.Name, f, textBrush, pt_text);
+                textBackBrush.Dispose();
+                textBrush.Dispose();
+                circle_pen.Dispose();
+                sb.Dispose();
+                f.Dispose();
             }
             else
             {
@@ -149,6 +154,8 @@ namespace ContManager
                 rr = new Rectangle(pt_text, e.Graphics.MeasureString(s, f).ToSize());
                 e.Graphics.FillRectangle(Brushes.LightPink, rr);
                 e.Graphics.DrawString(s, f, Brushes.Black, pt_text);
+                redPen.Dispose();
+                f.Dispose();
             }
 
             base.Draw(e, aDrawingParams);

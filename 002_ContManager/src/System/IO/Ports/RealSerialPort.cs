@@ -206,13 +206,13 @@ namespace System.IO.Ports
 
         public void SendBreakChar()
         {
-            // TimeSpan(long) counts 100-nanosecond ticks. At 9600 baud this is 145 ticks for the
-            // break and 145 / 12 = 12 ticks for the pause after it.
-            long mSecFor11Bit = 1400000 / _baudRate;
+            // 11 bit times in whole milliseconds, rounded up: 2 ms at 9600 baud, so the break lasts
+            // at least 11 bits; the pause after it is a twelfth of that.
+            long mSecFor11Bit = (11000 + _baudRate - 1) / _baudRate;
             BreakState = true;
-            System.Threading.Thread.Sleep(new TimeSpan(mSecFor11Bit));
+            System.Threading.Thread.Sleep(new TimeSpan(mSecFor11Bit * TimeSpan.TicksPerMillisecond));
             BreakState = false;
-            System.Threading.Thread.Sleep(new TimeSpan(mSecFor11Bit/12)); 
+            System.Threading.Thread.Sleep(new TimeSpan(mSecFor11Bit * TimeSpan.TicksPerMillisecond / 12)); 
         }
 
         public bool SendSyncChar()
