@@ -119,13 +119,13 @@ namespace ContManager
                 if (this[j].GetType().IsAssignableFrom(typeof(InputFolderView)))
                 {
                     InputFolderView otif = (InputFolderView)this[j];
-                    XmlNode inerNode = doc.CreateNode(XmlNodeType.Element, KInnerTag, null);
-                    inerNode.Attributes.Append(doc.CreateAttribute(KInIdx));
-                    inerNode.Attributes[KInIdx].Value = otif.GetIndexInParent().ToString();
-                    otif.SaveConnections(inerNode, doc);
-                    if (inerNode.HasChildNodes)//вход-папка или вложенные в нее подключены
+                    if (otif.AnyOutputFoldersConnected)//вход-папка подключена
                     {
+                        XmlNode inerNode = doc.CreateNode(XmlNodeType.Element, KInnerTag, null);
+                        inerNode.Attributes.Append(doc.CreateAttribute(KInIdx));
+                        inerNode.Attributes[KInIdx].Value = otif.GetIndexInParent().ToString();
                         chanNode.AppendChild(inerNode);
+                        otif.SaveConnections(inerNode, doc);
                     }
 
                 }

@@ -108,7 +108,6 @@ namespace ContManager.Tests
             Click(a.View.ContextMenu, "Переименовать");
             Assert.Equal("Насосная", a.Name);
             ui.UndoMenu_Click(null, null);
-            ui.UndoMenu_Click(null, null);
             Assert.Equal("Модуль", a.Name);
 
             OutputPortView fire = (OutputPortView)b.View.OutputFolder.GetViewByName("Пожар");
@@ -126,9 +125,18 @@ namespace ContManager.Tests
             Rename("Авария насосной");
             Click(((BaseObjectView)reset[0]).ContextMenu, "Переименовать");
             Assert.Equal("Авария насосной", Out(a, "alarm").Name);
-            Reopen();
+            reset.DisplayingChannel.Name = "Сброс А";
+            string path = Path.Combine(dir, "e.pr3");
+            ui.SaveDocument(path);
+            // An object of a type this program can't make, with its connection record, before the rest.
+            File.WriteAllText(path, File.ReadAllText(path)
+                .Replace("<objectdata>", "<objectdata><object type=\"Unknown\" />")
+                .Replace("<conections>", "<conections><coninfo type=\"Unknown\"><Inputs><InputChannel index=\"0\" name=\"Чужой\" /></Inputs></coninfo>"));
+            ui.OpenDocument(path);
             Assert.Equal("Пожар А", Out((DdoManager)Doc.GetObject(2), "fire").Name);
             Assert.Equal("Авария насосной", Out((DdoManager)Doc.GetObject(1), "alarm").Name);
+            Assert.Equal("Сброс А", ((DdoManager)Doc.GetObject(2)).Model.GetInputByTag("reset").Name);
+            Assert.Equal("Мониторинг", Doc.GetObject(0).Name);
         }
 
         [Fact]
@@ -170,11 +178,17 @@ namespace ContManager.Tests
                 Field<ComboBox>(f, "comboDevice").SelectedIndex = 2;
                 Field<ComboBox>(f, "comboCommand").SelectedIndex = 1;
                 Field<Button>(f, "btnAddCommand").PerformClick();
+                Field<ComboBox>(f, "comboDevice").SelectedIndex = 1;
+                Field<ComboBox>(f, "comboCommand").SelectedIndex = 1;
+                Field<Button>(f, "btnAddCommand").PerformClick();
                 Field<Button>(f, "btnOk").PerformClick();
             });
             Click(fire.ContextMenu, "Изменить список команд");
             Assert.Equal(0x0102, Out(a, "fire").GetInstruction(0).Code);
             Assert.Same(b, Out(a, "fire").GetInstruction(0).Item);
+            // The same code goes to the other device too.
+            Assert.Same(a, Out(a, "fire").GetInstruction(1).Item);
+            Assert.Equal(0x0102, Out(a, "fire").GetInstruction(1).Code);
 
             Click(fire.ContextMenu, "Отображать в мониторинге");
             Assert.True(MonitorInput.ContainsOutput(Out(a, "fire")));
@@ -229,6 +243,15 @@ namespace ContManager.Tests
             Mouse(v, "OnMouseDown", Center(b.View).X, Center(b.View).Y);
             Raise(v, "OnKeyUp", new KeyEventArgs(Keys.ControlKey));
             Assert.Equal(2, v.GroupSelection.Components.Count);
+
+            v.Deselect();
+            Raise(v, "OnKeyDown", new KeyEventArgs(Keys.ControlKey));
+            Raise(v, "OnLostFocus", EventArgs.Empty);
+            Mouse(v, "OnMouseDown", Center(a.View).X, Center(a.View).Y);
+            Mouse(v, "OnMouseUp", Center(a.View).X, Center(a.View).Y);
+            Mouse(v, "OnMouseDown", Center(b.View).X, Center(b.View).Y);
+            Assert.Equal(0, v.GroupSelection.Components.Count);
+            Assert.Same(b.View, v.SelectedObject);
         }
 
         [Fact]
@@ -264,6 +287,7 @@ namespace ContManager.Tests
             PhysicalView pv = ConfiguratorUI.MainPhysicalView;
             Raise(pv, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "0"), 0, 40, 50, DragDropEffects.Copy, DragDropEffects.Copy));
             Raise(pv, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "1"), 0, 90, 60, DragDropEffects.Copy, DragDropEffects.Copy));
+            Raise(pv, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.Text, "99"), 0, 90, 60, DragDropEffects.Copy, DragDropEffects.Copy));
             Plan plan = ConfiguratorUI.PlanControllerStatic.GetPlan(0);
             Assert.Equal(2, plan.GetObjectsCount());
 

@@ -163,6 +163,15 @@ namespace ContManager.Tests
             Assert.Equal(3, Doc.GetObjectsCount());
             Assert.Equal("Шлейф 1", Doc.GetObject(2).Name);
             Assert.Equal(new Point(220, 120), Doc.GetObject(2).View.Position);
+
+            ConfiguratorUI.MainView.AppendSelectedObject(Doc.GetObject(2).View);
+            ui.CopyMenu_Click(null, null);
+            ui.PasteMenu_Click(null, null);
+            Assert.Equal(5, Doc.GetObjectsCount());
+            ui.UndoMenu_Click(null, null);
+            Assert.Equal(3, Doc.GetObjectsCount());
+            ui.RedoMenu_Click(null, null);
+            Assert.Equal(5, Doc.GetObjectsCount());
         }
 
         [Fact]
@@ -176,6 +185,41 @@ namespace ContManager.Tests
             // conf[0] = Задержка, conf[1] = Режим, conf[2..3] = Порог, then the CRC, little-endian words
             Assert.Contains("03020007", text);
             Assert.EndsWith("END", text.TrimEnd());
+
+            // A folder that a property hides is left out, with the links into and out of it.
+            DdoManager m1 = Drop("Модуль", 100, 400), m2 = Drop("Модуль", 500, 400);
+            ((OutputFolderView)m1.View.OutputFolder.GetViewByName("Управление")).MutualConnect((InputFolderView)m2.View.InputFolder.GetViewByName("Управление"));
+            ConfiguratorUI.MainView.NavigateTo(m2);
+            Ui.Type(ui.PropGrid, "Ручной", "Режим");
+            Assert.EndsWith("END", Compile().TrimEnd());
+        }
+
+        [Fact]
+        public void DescriptionReadsUnderAnyLocale()
+        {
+            string descr = Path.Combine(dir, "own.xml");
+            File.WriteAllText(descr, "<Device><StaticSection><Name>Свой</Name><Type>Свой</Type><ID>3</ID><MaxCount>2</MaxCount><Mask>1</Mask><UnitInfo>1</UnitInfo></StaticSection>"
+                + "<Channels><Inputs/><Outputs/></Channels><SpecificSection><ParamGroup name=\"Доп\" cathegory=\"Доп\" visible=\"true\">"
+                + "<Param type=\"DOUBLE\" name=\"Коэф\" min=\"0.5\" max=\"2.5\" default=\"1.5\"/><Param name=\"Без типа\"/></ParamGroup></SpecificSection></Device>");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            // A description that fails to read is shown in a message box; this closes it.
+            Timer t = new Timer();
+            t.Tick += delegate { foreach (Form f in Application.OpenForms) if (f != ui) { f.Close(); return; } };
+            t.Start();
+            DdoManager a;
+            try
+            {
+                a = DdoManager.Create(new Point(100, 100), descr);
+            }
+            finally
+            {
+                t.Dispose();
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            DoubleFlag k = (DoubleFlag)a.Model.Properties.FindByName("Коэф");
+            Assert.Equal(new[] { 0.5, 2.5, 1.5 }, new[] { k.MinValue, k.MaxValue, k.Value });
+            Assert.Equal("Доп", k.Category);
         }
 
         [Fact]

@@ -79,6 +79,15 @@ namespace ContManager.Tests
         }
 
         [Fact]
+        public void EventsComeWhileTheWindowIsNotActive()
+        {
+            ui.WindowState = FormWindowState.Minimized;
+            Assert.True(WaitFor(delegate { return Form.ActiveForm == null; }));
+            Send("point 2 3");
+            Assert.True(WaitFor(delegate { return ui.EventsGrid.Rows.Count == 1; }));
+        }
+
+        [Fact]
         public void DisconnectStopsPolling()
         {
             Assert.True(WaitFor(delegate { return ui.LinkLabel.Text == "Соединение активно..."; }));

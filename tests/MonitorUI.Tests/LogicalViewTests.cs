@@ -83,6 +83,17 @@ namespace ContManager.Tests
             Mouse(View, "OnMouseUp", Body(b.View).X, Body(b.View).Y);
             Raise(View, "OnKeyUp", new KeyEventArgs(Keys.Delete));
             Assert.Equal(2, Doc.GetObjectsCount());
+
+            // A drag held at the edge of a view scrolled nearly to its end scrolls to the end.
+            View.HorizontalScroll.Value = View.HorizontalScroll.Maximum - 10;
+            Mouse(View, "OnMouseDown", 10, 10);
+            // The pointer held there moves now and then.
+            Assert.True(WaitFor(delegate
+            {
+                Mouse(View, "OnMouseMove", View.Width - 5, 10);
+                return View.HorizontalScroll.Value == View.HorizontalScroll.Maximum;
+            }));
+            Mouse(View, "OnMouseUp", View.Width - 5, 10);
         }
 
         [Fact]
@@ -121,6 +132,9 @@ namespace ContManager.Tests
         public void ElementAndGroupMenus()
         {
             Rename("Шлейф А");
+            Click(a.View.ContextMenu, "Переименовать");
+            Assert.Equal("Шлейф А", a.Name);
+            Rename("Ошибка", false);
             Click(a.View.ContextMenu, "Переименовать");
             Assert.Equal("Шлейф А", a.Name);
             Menu("Правка", "Отменить");

@@ -85,6 +85,7 @@ namespace ContManager.Tests
             Assert.Equal("Шлейф 2 этаж", doc.GetObject(2).Name);
             DdoManager b = (DdoManager)doc.GetObject(2);
             Assert.Same(((DdoManager)doc.GetObject(1)).Model.Outputs[1], b.Model.Inputs[0].Output(0));
+            Assert.Equal("Сброс 2 этаж", b.Model.Inputs[0].Name);
             PlanController plans = MonitorUI.PlanControllerStatic;
             Assert.Equal(1, plans.GetPlansCount());
             Assert.Equal("Этаж 1", plans.GetPlan(0).Name);
@@ -92,6 +93,36 @@ namespace ContManager.Tests
             Assert.Equal(new Point(150, 160), plans.GetPlan(0).GetObject(1).View.Position);
             Assert.Same(plans.GetPlan(0), MonitorUI.MainPhysicalView.SelectedPlan);
             MonitorUI.MainView.Refresh();
+        }
+
+        [Fact]
+        public void ConfDataReadsHexValuesWithSeparators()
+        {
+            string descr = Path.Combine(dir, "d.xml");
+            File.WriteAllText(descr, "<Device><StaticSection><Name>Д</Name><Type>Д</Type><ID>3</ID></StaticSection><Channels><Inputs/><Outputs/></Channels>"
+                + "<SpecificSection><confdata size=\"4\">0x01, 0x02, 0x03, 0x04</confdata></SpecificSection></Device>");
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, DdoManager.Create(new Point(0, 0), descr).Model.ConfigurationData);
+        }
+
+        [Fact]
+        public void RemovedPointsNoLongerMoveThePlanAndSortedEventsNavigate()
+        {
+            Plan plan = MonitorUI.PlanControllerStatic.GetPlan(0);
+            PhysicalManager p0 = plan.GetObject(0), p1 = plan.GetObject(1);
+            MonitorUI.EvtLogStatic.AddEvent(p0, EventType.EFire);
+            MonitorUI.EvtLogStatic.AddEvent(p1, EventType.EWarning);
+            ui.EventsGrid.Sort(ui.EventsGrid.Columns[2], System.ComponentModel.ListSortDirection.Descending);
+            ui.EventsGrid.ClearSelection();
+            ui.EventsGrid.Rows[0].Selected = true;
+            Assert.Contains(p1, MonitorUI.MainPhysicalView.GroupSelection.Components);
+
+            Ui.Click(p0.View.ContextMenu, "Удалить элемент");
+            Ui.Click(p1.View.ContextMenu, "Удалить элемент");
+            Assert.Equal(0, plan.GetObjectsCount());
+            plan.State = 0;
+            p1.RelatedOutput.State = 3;
+            p1.RelatedOutput.State = 0;
+            Assert.Equal(0, plan.State);
         }
 
         [Fact]
