@@ -7,7 +7,7 @@ namespace ContManager
 {
     public class StateWidget
     {
-        private uint was = 0;
+        private uint? was = null; // до первого слова состояния
 
         public StateWidget(Label textLabel)
         {
