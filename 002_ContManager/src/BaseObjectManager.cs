@@ -40,7 +40,7 @@ namespace ContManager
 		public void AddMenuItem(string name, EventHandler callback)
 		{
 			ToolStripItem mi = View.ContextMenu.Items.Add(name);
-			mi.Click += new EventHandler(callback.Invoke);
+			mi.Click += callback;
 		}
 
 

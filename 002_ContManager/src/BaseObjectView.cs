@@ -70,8 +70,7 @@ namespace ContManager
 		{
 			get
 			{
-				Point Pos = this.Position;
-				return new Point(Pos.X + this.Size.Width / 2, this.Position.Y + this.Size.Height / 2);
+				return new Point(this.Position.X + this.Size.Width / 2, this.Position.Y + this.Size.Height / 2);
 			}
 			set { this.Position = new Point(value.X - this.Size.Width / 2, value.Y - this.Size.Height / 2); }
 		}
@@ -102,8 +101,8 @@ namespace ContManager
 			if (GetChildCount() == 0)
 				return r;
 
-			int maxX = r.Bottom,
-				maxY = r.Right;
+			int maxY = r.Bottom,
+				maxX = r.Right;
 
 			for (int i = 0; i < GetChildCount(); i++)
 			{
@@ -115,15 +114,15 @@ namespace ContManager
 				if (r.Left > r2.Left)
 					r.X = r2.Left;
 
-				if (maxX < r2.Bottom)
-					maxX = r2.Bottom;
+				if (maxY < r2.Bottom)
+					maxY = r2.Bottom;
 
-				if (maxY < r2.Right)
-					maxY = r2.Right;
+				if (maxX < r2.Right)
+					maxX = r2.Right;
 			}
 
-			r.Height = maxX - r.Y;
-			r.Width = maxY - r.X;
+			r.Height = maxY - r.Y;
+			r.Width = maxX - r.X;
 
 			return r;
 		}

@@ -51,7 +51,7 @@ namespace ContManager
                 {
                     // Adds 2 to the power i for each checked box i; with boxes 0 and 3 checked the
                     // result is 1 + 8 = 9.
-                    retVal += (GetCheckboxValue(i) ? (uint)metVal : 0);
+                    retVal += (GetCheckboxValue(i) ? metVal : 0);
                     metVal *= 2;                    
                 }
                 return retVal;
@@ -64,7 +64,7 @@ namespace ContManager
                 {
                     // Takes the lowest bit, then shifts right each step; a value of 9 checks boxes
                     // 0 and 3 and clears the rest.
-                    SetCheckboxValue(i, (tmp % 2 > 0 ? (int)1 : (int)0) > 0);
+                    SetCheckboxValue(i, tmp % 2 > 0);
                     tmp = tmp / 2;
                 }                
             }

@@ -3,9 +3,6 @@
  * MonitorUI.MainManager.DeleteObjects and UnDo passes the same array to AddObjects, so undo
  * restores the very same objects.
  */
-using System.IO.Ports;
-using ContManager;
-
 namespace ContManager
 {
     class CommandDelete : ICommandBase

@@ -33,9 +33,9 @@ namespace ContManager
 
             if (_srcType == CompilerParamSource.EParam)
             {
-                if ((2 + _srcIndex) >= _parent.Properties.Count)
+                if ((DdoModel.KFirstPropertyIndex + _srcIndex) >= _parent.Properties.Count)
                     return false;
-                WordFlag p = (WordFlag)_parent.Properties[2 + _srcIndex];
+                WordFlag p = (WordFlag)_parent.Properties[DdoModel.KFirstPropertyIndex + _srcIndex];
                 value = p.Value;
                 return true;
             }
@@ -52,9 +52,9 @@ namespace ContManager
 
             if (_srcType == CompilerParamSource.EParam)
             {
-                if ((2 + _srcIndex) >= _parent.Properties.Count)
+                if ((DdoModel.KFirstPropertyIndex + _srcIndex) >= _parent.Properties.Count)
                     return false;
-                WordFlag p = (WordFlag)_parent.Properties[2 + _srcIndex];
+                WordFlag p = (WordFlag)_parent.Properties[DdoModel.KFirstPropertyIndex + _srcIndex];
                 value = (ushort)p.Value;
                 return true;
             }

@@ -42,10 +42,10 @@ namespace ContManager
 			// Manage changable parts.
 			view.MoveTo(position);
 			view.Model = model;
-			view.IsPhysical = (man as DdoManager).IsPhysicalViewAvailable(filePath);
+			view.IsPhysical = man.IsPhysicalViewAvailable(filePath);
 			
 			// Initialization of output channels and params
-			(man as DdoManager).InitFromXml(filePath);
+			man.InitFromXml(filePath);
 
 			// let manager define some additional and specific input/output channels
 			man.Create();
@@ -92,7 +92,7 @@ namespace ContManager
 					}
 					
 					byte[] confDataArray = new byte[totalSize];
-					Regex xtemp = new Regex(@"0x([0-9a-fA-F]+)[\s]*", RegexOptions.Multiline);
+					Regex cnfRgx = new Regex(@"0x([0-9a-fA-F]+)[\s]*", RegexOptions.Multiline);
 
 					// parse all byte hex sequences xNU byte config sequence 
 					string confData = flag.InnerText;
@@ -100,9 +100,9 @@ namespace ContManager
 					int currentPos = 0;
 					int nextData = 0;
 
-					while (xtemp.IsMatch(confData, currentPos))
+					while (cnfRgx.IsMatch(confData, currentPos))
 					{
-						Match mm = xtemp.Match(confData, currentPos);
+						Match mm = cnfRgx.Match(confData, currentPos);
 						string val = mm.Groups[1].Value;
 						currentPos = mm.Index + mm.Length;
 						// write byte, word or dword value to array
@@ -149,7 +149,7 @@ namespace ContManager
 			}
 		}
 
-		public void ParseCompmands(XmlNode paramsRoot)
+		public void ParseCommands(XmlNode paramsRoot)
 		{
 			// flags root is Commands
 			foreach (XmlNode command in paramsRoot)
@@ -315,10 +315,10 @@ namespace ContManager
 										(resValue.Attributes["name"] != null) && 
 	                                    (resValue.Attributes["val"] != null))
 									{
-										string em = resValue.Attributes["name"].Value;
-										byte ev = Convert.ToByte(resValue.Attributes["val"].Value, 16);
+										string res_name = resValue.Attributes["name"].Value;
+										byte res_val = Convert.ToByte(resValue.Attributes["val"].Value, 16);
 
-										active.AddResultDescription(em, ev);
+										active.AddResultDescription(res_name, res_val);
 									}
 								}
 
@@ -402,7 +402,7 @@ namespace ContManager
 				else if (node.Name.Equals("Commands"))
 				{
 					// Has commands that can be sent to device from mspp-JTAG
-					ParseCompmands(node);
+					ParseCommands(node);
 				}
 			}
 		}

@@ -274,8 +274,8 @@ namespace ContManager
             return _commands.ToArray();
         }
 
-        private PhysicalManager dm2 = null;
-        public PhysicalManager PhysManager { get { return dm2; } set { dm2 = value; } }
+        private PhysicalManager physManager = null;
+        public PhysicalManager PhysManager { get { return physManager; } set { physManager = value; } }
 
         public delegate void StateChangeDelegate(DdoModel mod);
         private StateChangeDelegate stateChangedHandlers;

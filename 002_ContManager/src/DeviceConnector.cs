@@ -103,7 +103,7 @@ namespace ContManager
           byte[] _answer = new byte[KAnswerPacketLen];
           int read = _port.Read(_answer, KAnswerPacketLen);
           LogTools.Log(String.Format("** SendRecv ** прочитано: {0} ", read));
-          if (read > 2 && GetCRC16(_answer, read, KCrcStartVal) == (UInt16)0)
+          if (read > 2 && GetCRC16(_answer, read, KCrcStartVal) == 0)
           {
             for (int j = 0; j < read - 2 && j < answer.Length; j++)
             {
@@ -149,7 +149,7 @@ namespace ContManager
     public bool UpdateCurrentState()
     {
       LogTools.Log("-- Получение текущего состояния.... ");
-      byte[] answer = new byte[KMaxRetryAttempts];
+      byte[] answer = new byte[10];
       byte[] request = new byte[2];
       request[0] = 0xfe;
       request[1] = 0x4;
@@ -245,8 +245,8 @@ namespace ContManager
       {
         String val = (String)masterkey.GetValue(devnames[i]);
         char[] anyOf = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-        string unknown = val.Substring(0, val.LastIndexOfAny(anyOf) + 1);
-        portnumbers[i] = Int32.Parse(val.Substring(3, unknown.Length - 3));
+        string portName = val.Substring(0, val.LastIndexOfAny(anyOf) + 1);
+        portnumbers[i] = Int32.Parse(val.Substring(3, portName.Length - 3));
       }
       LogTools.Log("----------------Поиск устройства------------");
       StateInfo.Static.SetState("Поиск устройства...");
@@ -264,7 +264,7 @@ namespace ContManager
         _continueConnectionRequests = true;
         continueConnectionRequests = _continueConnectionRequests;
       }
-      while (!deviceFound && continueConnectionRequests != false)
+      while (!deviceFound && continueConnectionRequests)
       {
         Thread.Sleep(1000);
         foreach (int portn in portnumbers)
@@ -365,8 +365,8 @@ namespace ContManager
       requestIndex++;
       if (requestIndex > 15) requestIndex = 0;
 
-      byte[] request = new byte[KMaxRetryAttempts];
-      request[0] = (byte)(devAddrL | (byte)0x80);
+      byte[] request = new byte[10];
+      request[0] = (byte)(devAddrL | 0x80);
       request[1] = this.devAddrH;
       request[2] = this.devIdL;
       request[3] = this.devIdH;

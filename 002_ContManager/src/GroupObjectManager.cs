@@ -55,7 +55,7 @@ namespace ContManager
 				new EventHandler(this.DeleteMenu_Click));
 		}
 
-		const int KXSpacingForColumn = 25;
+		const int KYSpacingForColumn = 25;
 
 		public void ArrangeInColumnMenu_Click(Object sender, EventArgs e)
 		{
@@ -66,7 +66,7 @@ namespace ContManager
 
 			for (int i = 1; i < Components.Count; i++)
 			{
-				tempPos.Y = tempPos.Y + KXSpacingForColumn + Components[i - 1].View.Size.Height;
+				tempPos.Y = tempPos.Y + KYSpacingForColumn + Components[i - 1].View.Size.Height;
 				Components[i].View.MoveTo(tempPos);
 			}
 
@@ -82,14 +82,14 @@ namespace ContManager
 
 			for (int i = 1; i < Components.Count; i++)
 			{
-				tempPos.Y += KXSpacingForColumn;
+				tempPos.Y += KYSpacingForColumn;
 				Components[i].View.MoveTo(tempPos);
 			}
 
 			MonitorUI.MainView.Refresh();
 		}
 
-		const int KYSpacingForRow = 30;
+		const int KXSpacingForRow = 30;
 
 		public void ArrangeInRowMenu_Click(Object sender, EventArgs e)
 		{
@@ -100,7 +100,7 @@ namespace ContManager
 
 			for (int i = 1; i < Components.Count; i++)
 			{
-				tempPos.X = tempPos.X + KYSpacingForRow + Components[i - 1].View.Size.Width;
+				tempPos.X = tempPos.X + KXSpacingForRow + Components[i - 1].View.Size.Width;
 				Components[i].View.MoveTo(tempPos);
 			}
 

@@ -240,7 +240,7 @@ namespace ContManager
                 link.Attributes[KUnitIndexAttr].Value = (MonitorUI.MainManager.GetObjectIndex(om.Parent.Manager)).ToString();
                 link.Attributes.Append(doc.CreateAttribute(KOutIndexAttr));
                 link.Attributes[KOutIndexAttr].Value=om.Parent.Outputs.IndexOf(om).ToString();
-                bool thisUnitOut = ((object)om.Parent == (object)Parent);
+                bool thisUnitOut = om.Parent == Parent;
                 link.Attributes.Append(doc.CreateAttribute(KOwnedIndexAttr));
                 link.Attributes[KOwnedIndexAttr].Value = thisUnitOut.ToString();
                 channel.AppendChild(link);

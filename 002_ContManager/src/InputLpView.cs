@@ -4,8 +4,6 @@
  * OutputChannelView.
  */
 using System;
-using System.Xml.Serialization;
-using System.IO.Ports;
 using System.Windows.Forms;
 
 namespace ContManager

@@ -297,9 +297,9 @@ namespace ContManager
                 var offset = pastePosition - new Size(manager.View.Position);
 				for(var i=0;i<manager.Components.Count;i++)
 				{
-                    var clnItrm = (BaseObjectManager)manager.Components[i].Clone();
-					AddObject(clnItrm);
-					clnItrm.View.MoveOnDistance(offset);
+                    var clonedItem = (BaseObjectManager)manager.Components[i].Clone();
+					AddObject(clonedItem);
+					clonedItem.View.MoveOnDistance(offset);
 				}
 			}
 			else
@@ -433,7 +433,6 @@ namespace ContManager
             }
 			foreach(XmlNode node in list)
 			{
-                var gv = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 				if(node.Name.Equals(KObjectDataTag))
 				{
 					foreach(XmlNode subnode in node.ChildNodes)

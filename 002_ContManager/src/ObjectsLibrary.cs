@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml;
 using System.Drawing;
-using ContManager;
 
 namespace ContManager
 {
@@ -46,7 +45,7 @@ namespace ContManager
             foreach (FileInfo fi in files)
             {
                 filePath.Add(Path.Combine(KLibraryDir, fi.Name));
-                prototypes.Add((BaseObjectManager)(DdoManager.Create(new Point(0, 0), fi.FullName)));
+                prototypes.Add(DdoManager.Create(new Point(0, 0), fi.FullName));
                 objectNames.Add(prototypes[prototypes.Count - 1].Name);
                 int ii=0;
                 if (ObjectVisibilityFromXml(fi.FullName,ref ii))

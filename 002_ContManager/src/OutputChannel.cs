@@ -261,14 +261,14 @@ namespace ContManager
         // States
 
         public delegate void StateChangeDelegate(OutputChannel mod);
-        private StateChangeDelegate ad;
+        private StateChangeDelegate stateChangedHandlers;
 
         public event StateChangeDelegate StateChanged
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { ad += value; }
+            add { stateChangedHandlers += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { ad -= value; }
+            remove { stateChangedHandlers -= value; }
         }
 
         private int state;
@@ -281,8 +281,8 @@ namespace ContManager
                 if (state != value)
                 {
                     state = value;
-                    if (ad != null)
-                        ad(this);
+                    if (stateChangedHandlers != null)
+                        stateChangedHandlers(this);
                 }
             }
         }

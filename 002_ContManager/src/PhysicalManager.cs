@@ -119,11 +119,11 @@ namespace ContManager
             System.Xml.XmlTextReader textReader = new System.Xml.XmlTextReader(file);
             // With no resolver, external DTDs and entities referenced by the file are not fetched.
             textReader.XmlResolver = null;
-            System.Xml.XmlReader xmlDoc = System.Xml.XmlReader.Create(textReader, settings);
+            System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(textReader, settings);
 
             System.Xml.XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(xmlDoc);
+            doc.Load(xmlReader);
             textReader.Close();
 
             XmlNodeList lst = doc.DocumentElement.ChildNodes;
@@ -142,8 +142,7 @@ namespace ContManager
 
                     if (nd.Attributes["viewStyle"] != null)                   //Устанавливаем стиль просмотра
                     {
-                        int View_Style = int.Parse(nd.Attributes["viewStyle"].Value);
-                        View.ShapeType = View_Style;
+                        View.ShapeType = int.Parse(nd.Attributes["viewStyle"].Value);
                     }
 
                     // Width and height are applied separately, each keeping the other dimension of
@@ -216,15 +215,15 @@ namespace ContManager
             base.Load(infoNode);
             // Without a name attribute the channel keeps its current name.
             if (infoNode.Attributes[KNameAttribute] != null) relatedOutput.Name = infoNode.Attributes[KNameAttribute].Value;
-            foreach (XmlNode xmlDoc in infoNode)
+            foreach (XmlNode stylesNode in infoNode)
             {
                 // Styles are cleared only when a StateStyles element is present; otherwise those
                 // already held are kept.
-                if (xmlDoc.Name.Equals(KStateStyles))
+                if (stylesNode.Name.Equals(KStateStyles))
                 {
                     ClearStateStyles(); //Очищаем стили
                     //Читаем стили
-                    foreach (XmlNode node in xmlDoc.ChildNodes)
+                    foreach (XmlNode node in stylesNode.ChildNodes)
                     {
                         StateDisplayStyle sds = new StateDisplayStyle(node);    //Создаем стиль из данных
                         AppendStateStyle(sds);                                  //Добавляем стиль в список стилей

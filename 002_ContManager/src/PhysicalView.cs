@@ -148,8 +148,8 @@ namespace ContManager
                         Deselect();
                         AppendSelectedObject(devToSee.View);
                         int scrX, scrY;
-                        scrX = devToSee.View.Position.X - (int)(Size.Width / 2);
-                        scrY = devToSee.View.Position.Y - (int)(Size.Height / 2);
+                        scrX = devToSee.View.Position.X - Size.Width / 2;
+                        scrY = devToSee.View.Position.Y - Size.Height / 2;
                         scrX = scrX < 0 ? 0 : scrX;
                         scrX = scrX > CanvasSize.Width ? CanvasSize.Width - 1 : scrX;
                         scrY = scrY < 0 ? 0 : scrY;

@@ -90,7 +90,7 @@ namespace ContManager
       if (floorState < mod.State)
       {
         State = mod.State;
-        if (mod.State >= 2)
+        if (mod.State >= (int)EventType.EWarning)
         {
           MonitorUI.MainPhysicalView.NavigateTo(mod.PhysicalPoint);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using ContManager;
 using System.Windows.Forms;
 
 namespace ContManager
@@ -101,8 +100,7 @@ namespace ContManager
                     {
                         if (element.Name.Equals(KElementTag))
                         {
-                            OutputChannel oc = null;
-                            oc = new OutputChannel(element.Attributes["name"] != null ? element.Attributes["name"].Value : string.Empty);
+                            OutputChannel oc = new OutputChannel(element.Attributes["name"] != null ? element.Attributes["name"].Value : string.Empty);
                             oc.CreatePhysicalPoint();
                             PhysicalManager pm = oc.PhysicalPoint;
                             if (element.Attributes["path"] != null)

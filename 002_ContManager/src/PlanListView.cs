@@ -76,15 +76,15 @@ namespace ContManager
             Brush bgBrush, txtBrush;
             switch (p.State)
             {
-                case 1:
+                case (int)EventType.EMalfunction:
                     bgBrush = Brushes.Yellow;
                     txtBrush = Brushes.Black;
                     break;
-                case 2:
+                case (int)EventType.EWarning:
                     bgBrush = Brushes.Orange;
                     txtBrush = Brushes.Black;
                     break;
-                case 3:
+                case (int)EventType.EFire:
                     bgBrush = Brushes.Red;
                     txtBrush = Brushes.White;
                     break;
@@ -166,7 +166,7 @@ namespace ContManager
             if (_list.SelectedNode != null)
             {
                 Plan p = (Plan)_list.SelectedNode.Tag;
-                if ((object)p == (object)mod)
+                if (p == mod)
                     UpdatePlanDetails(p);
             }
             

@@ -296,7 +296,7 @@ namespace ContManager
 				int indexOverall;
 
 				// find manager index of given output
-				indexOverall = MonitorUI.MainManager.Controllers.IndexOf((BaseObjectManager)active.Parent.Manager);
+				indexOverall = MonitorUI.MainManager.Controllers.IndexOf(active.Parent.Manager);
 
 				// find output channel index in unit
 				int idxInUnit = active.Parent.Outputs.IndexOf(active);
@@ -327,7 +327,7 @@ namespace ContManager
 			// Result 0xFFFF
 			tmp.Append(KResult);
 			tmp.Append(KSpace);
-			tmp.Append("0x" + model.Inputs[inputChannelIndex].ResultProc.ToString("X4"));
+			tmp.Append(K0x + model.Inputs[inputChannelIndex].ResultProc.ToString("X4"));
 
 			fileStream.WriteLine(tmp.ToString());
 		}
@@ -362,7 +362,7 @@ namespace ContManager
 				int indexOverall;
 
 				// find manager index of given output
-				indexOverall = MonitorUI.MainManager.Controllers.IndexOf((BaseObjectManager)instr.Item);
+				indexOverall = MonitorUI.MainManager.Controllers.IndexOf(instr.Item);
 
 				tmp.Remove(0, tmp.Length);
 				tmp.Append(KTab);
@@ -373,7 +373,7 @@ namespace ContManager
 				tmp.Append(KInstr);
 				tmp.Append(KSpace);
 				// 0x9123
-				tmp.Append("0x" + instr.Code.ToString("X4"));
+				tmp.Append(K0x + instr.Code.ToString("X4"));
 				tmp.Append(KSpace);
 				tmp.Append(KTo);
 				tmp.Append(KSpace);

@@ -66,7 +66,7 @@ namespace System.IO.Ports
             // One byte takes 10 bit times (start, 8 data, stop). At 9600 baud that is about 1.04
             // ms, giving an interval timeout of 2 + 12 = 14 ms, a total constant of 1 + 2 = 3 ms
             // and a per-byte multiplier of 1 + 30 = 31 ms.
-            double mSecPerByte = 10.0/(double)_baudRate * 1000;
+            double mSecPerByte = 10.0/_baudRate * 1000;
             _timeouts.ReadIntervalTimeout = Math.Max((uint)Math.Round(_bytesBetweenMessages * mSecPerByte), (uint)1) + 12;
             _timeouts.ReadTotalTimeoutConstant = Math.Max((uint)Math.Round(mSecPerByte), (uint)1) + 2;
             _timeouts.ReadTotalTimeoutMultiplier = Math.Max((uint)Math.Round(mSecPerByte), (uint)1) + 30;
