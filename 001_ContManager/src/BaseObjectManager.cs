@@ -50,7 +50,7 @@ namespace ContManager
         public void AddMenuItem(string name, EventHandler callback)
         {
             ToolStripItem menuItem = View.ContextMenu.Items.Add(name);
-            menuItem.Click += new EventHandler(callback.Invoke);
+            menuItem.Click += callback;
         }
 
         public virtual void Delete()

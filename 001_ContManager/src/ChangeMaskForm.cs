@@ -89,7 +89,7 @@ namespace ContManager
                 uint add = 1;
                 for (int i = 0; i < maskNames.Length; i++)
                 {
-                    res += (uint)(GetCheckboxValue(i) ? add : 0);
+                    res += GetCheckboxValue(i) ? add : 0;
                     add *= 2;
                 }
                 return res;

@@ -7,8 +7,8 @@ namespace ContManager
     public class GroupObjectManager : BaseObjectManager
     {
         protected List<BaseObjectManager> selObjects = new System.Collections.Generic.List<BaseObjectManager>(100);
-        private const int KXSpacingForColumn = 25;
-        private const int KYSpacingForRow = 30;
+        private const int KYSpacingForColumn = 25;
+        private const int KXSpacingForRow = 30;
         public GroupObjectManager()
             : base()
         {
@@ -40,7 +40,7 @@ namespace ContManager
             Point p = Components[0].View.Position;
             for (int i = 1; i < Components.Count; i++)
             {
-                p.Y += KXSpacingForColumn + Components[i - 1].View.Size.Height;
+                p.Y += KYSpacingForColumn + Components[i - 1].View.Size.Height;
                 Components[i].View.MoveTo(p);
             }
             ConfiguratorUI.MainView.Refresh();
@@ -51,7 +51,7 @@ namespace ContManager
             Point p = Components[0].View.Position;
             for (int i = 1; i < Components.Count; i++)
             {
-                p.Y += KXSpacingForColumn;
+                p.Y += KYSpacingForColumn;
                 Components[i].View.MoveTo(p);
             }
             ConfiguratorUI.MainView.Refresh();
@@ -63,7 +63,7 @@ namespace ContManager
             Point p = Components[0].View.Position;
             for (int i = 1; i < Components.Count; i++)
             {
-                p.X += KYSpacingForRow + Components[i - 1].View.Size.Width;
+                p.X += KXSpacingForRow + Components[i - 1].View.Size.Width;
                 Components[i].View.MoveTo(p);
             }
             ConfiguratorUI.MainView.Refresh();
