@@ -5,7 +5,7 @@ using System.Globalization;
 namespace ContManager
 {
     /// <summary>
-    /// Exposes true or false as Anti-listed text combo box value.
+    /// Shows true or false as "Есть" or "Нет" in the grid's combo box.
     /// </summary>
     class BooleanTypeConverter : BooleanConverter
     {

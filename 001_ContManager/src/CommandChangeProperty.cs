@@ -10,7 +10,7 @@ namespace ContManager
     {
         protected object oldName = null;
         protected object newName = null;
-        protected object c = null;
+        protected object component = null;
         /// <summary>
         /// Called as change(component, value). The command itself knows nothing about which
         /// property gets set.
@@ -24,18 +24,18 @@ namespace ContManager
             change = cd;
             oldName = old;
             newName = newS;
-            c = component;
+            this.component = component;
         }
 
         public override void Do()
         {
-            change(c, newName);
+            change(component, newName);
             ConfiguratorUI.MainView.Invalidate();
         }
 
         public override void UnDo()
         {
-            change(c, oldName);
+            change(component, oldName);
             ConfiguratorUI.MainView.Invalidate();
         }
 

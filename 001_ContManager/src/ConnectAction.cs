@@ -200,8 +200,8 @@ namespace ContManager
                 if (!ExpandTagWithIdx(ref tag)) return null;
             }
 
-            InputPort outRef = dev.GetInputByTag(tag);
-            return outRef;
+            InputPort inRef = dev.GetInputByTag(tag);
+            return inRef;
         }
 
 

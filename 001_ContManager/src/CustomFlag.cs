@@ -390,7 +390,7 @@ namespace ContManager
 
     public class SetFolderFlag : BitfieldFlag
     {
-        private List<PortSetFolder> _csf = new List<PortSetFolder>();
+        private List<PortSetFolder> _setFolders = new List<PortSetFolder>();
         public SetFolderFlag(PortSetFolder sf, DdoModel m)
             : base(m)
         {
@@ -407,7 +407,7 @@ namespace ContManager
             set
             {
                 _value = value;
-                foreach (PortSetFolder folder in _csf)
+                foreach (PortSetFolder folder in _setFolders)
                 {
                     folder.ChangeSet(descriptions.ContainsKey(_value) ? descriptions[_value] : -1);
                                       
@@ -418,7 +418,7 @@ namespace ContManager
 
         internal void AddFolder(PortSetFolder setFolder)
         {
-            _csf.Add(setFolder);
+            _setFolders.Add(setFolder);
         }
     }
 }

@@ -103,9 +103,8 @@ namespace ContManager
         public override void SaveConnections(XmlNode connectionsRoot, XmlDocument doc)
         {
             XmlNode root = doc.CreateNode(XmlNodeType.Element, KInputsTag, null);
-            foreach (Port port in Model.Inputs)
+            foreach (Port p in Model.Inputs)
             {
-                Port p = port;
                 if (!p.IsFolder)
                 {
                     p.Save(root, doc);
@@ -121,19 +120,17 @@ namespace ContManager
 
             connectionsRoot.AppendChild(root);
             root = doc.CreateNode(XmlNodeType.Element, KOutputsTag, null);
-            foreach (Port port in Model.Outputs)
+            foreach (Port p in Model.Outputs)
             {
-                Port p = port;
-                XmlNode node = null;
                 if (!p.IsFolder)
                 {
-                    node = p.Save(root, doc);
+                    p.Save(root, doc);
                 }
                 else
                 {
                     foreach (OutputPort op in p)
                     {
-                        node = op.Save(root, doc);
+                        op.Save(root, doc);
                     }
                 }
             }
@@ -152,9 +149,8 @@ namespace ContManager
             {
                 if (node.Name.Equals(KInputsTag))
                 {
-                    foreach (object obj in node.ChildNodes)
+                    foreach (XmlNode chNode in node.ChildNodes)
                     {
-                        XmlNode chNode = (XmlNode) obj;
                         int chIndex = Convert.ToInt32(chNode.Attributes[InputPort.KIndexAttr].Value);
                         if (chIndex < 0)
                             continue;
@@ -165,9 +161,8 @@ namespace ContManager
                 }
                 else if (node.Name.Equals(KOutputsTag))
                 {
-                    foreach (object obj in node.ChildNodes)
+                    foreach (XmlNode chNode in node.ChildNodes)
                     {
-                        XmlNode chNode = (XmlNode) obj;
                         int chIndex = Convert.ToInt32(chNode.Attributes[OutputPort.KIndexAttr].Value);
                         if (chIndex < 0)
                             continue;
@@ -211,8 +206,6 @@ namespace ContManager
             {
                 p.Delete();
             }
-
-            ObjController objR = ConfiguratorUI.MainManager;
 
             foreach (Port p in Model.Outputs)
             {

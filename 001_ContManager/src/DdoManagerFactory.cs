@@ -13,7 +13,7 @@ namespace ContManager
 {
     class DdoManagerFactory
     {
-        private DdoManager fm = null;
+        private DdoManager manager = null;
         private UInt16 defResultProc = 0;
         private Dictionary<string, Port> propGrpChannelMap = new Dictionary<string, Port>();
 
@@ -30,19 +30,19 @@ namespace ContManager
 
         public DdoManagerFactory(string filePath)
         {
-            fm = new DdoManager(filePath);
+            manager = new DdoManager(filePath);
         }
 
         public DdoManager Create(Point position, string filePath)
         {
             DdoModel model = new DdoModel();
-            model.Manager = fm;
-            fm.Model = model;
+            model.Manager = manager;
+            manager.Model = model;
 
 
             ElementView view = new ElementView(model);
-            view.Manager = fm;
-            fm.View = view;
+            view.Manager = manager;
+            manager.View = view;
             view.MoveTo(position);
             view.Model = model;
           
@@ -58,12 +58,12 @@ namespace ContManager
             }
 
           
-            fm.Create();
+            manager.Create();
 
-            fm.AddMenuItem("Изменить маску", new EventHandler(fm.ChangeMaskMenu_Click));
-            fm.FillBaseMenu();
+            manager.AddMenuItem("Изменить маску", new EventHandler(manager.ChangeMaskMenu_Click));
+            manager.FillBaseMenu();
 
-            return fm;
+            return manager;
         }
 
         public void InitFromXml(string file)
@@ -108,16 +108,16 @@ namespace ContManager
                                 defResultProc = System.Convert.ToUInt16(cnlNode.Attributes["defaultResult"].Value, 16);
                             }
                             // Парсим все это дерьмо
-                            ParseFolderRec(cnlNode, fm.Model.Inputs, fm.View.InputFolder, LinkDirection.ELeft);
+                            ParseFolderRec(cnlNode, manager.Model.Inputs, manager.View.InputFolder, LinkDirection.ELeft);
                         }
                         else if (cnlNode.Name.Equals("OutputTemplate"))
                         {
                             // Обнаружили описание выходного порта
                             string outputName = cnlNode.Attributes["name"].Value;
-                            OutputPort templ = new OutputPort(fm.Model, outputName);
+                            OutputPort templ = new OutputPort(manager.Model, outputName);
                             if (cnlNode.Attributes["tag"] != null) templ.AddTags(GetParamsList(cnlNode.Attributes["tag"].Value));
                             if (cnlNode.Attributes["defaultPoint"] != null) templ.PointDescription = cnlNode.Attributes["defaultPoint"].Value;
-                            fm.Model.OutputTemplate = templ;
+                            manager.Model.OutputTemplate = templ;
 
                         }
                         else if (cnlNode.Name.Equals("Outputs"))
@@ -125,12 +125,12 @@ namespace ContManager
                             if (cnlNode.Attributes["count"] != null)
                                 if (cnlNode.Attributes["count"].Value.Equals("var"))
                                 {
-                                    fm.Model.VariableOutputsCount = true;
-                                    fm.Model.Properties.Add(new OutputCountFlag(fm.Model));
+                                    manager.Model.VariableOutputsCount = true;
+                                    manager.Model.Properties.Add(new OutputCountFlag(manager.Model));
                                 }
-                            ParseFolderRec(cnlNode, fm.Model.Outputs, fm.View.OutputFolder, LinkDirection.ERight);
+                            ParseFolderRec(cnlNode, manager.Model.Outputs, manager.View.OutputFolder, LinkDirection.ERight);
                         
-                            fm.Model.MinimalOutputsCount = fm.Model.Outputs.Count;
+                            manager.Model.MinimalOutputsCount = manager.Model.Outputs.Count;
 
                                 
                         }
@@ -151,7 +151,7 @@ namespace ContManager
 
         private void ParseFolderRec(XmlNode ioNode, Port folder, FolderView fldrv, LinkDirection dir)
         {
-            bool visible;
+            bool hidden;
             foreach (XmlNode cnlNode in ioNode)
             {
                 if (cnlNode.Name.CompareTo("Channel") == 0) //Канал
@@ -163,12 +163,12 @@ namespace ContManager
                         OutputPort output = ParseOutput(cnlNode);
                         folder.Add(output);
 
-                        visible = false; // marker
+                        hidden = false; // marker
                         if (cnlNode.Attributes["hidden"] != null)
                         {
-                            visible = (int.Parse(cnlNode.Attributes["hidden"].Value)==0 ? false : true);
+                            hidden = int.Parse(cnlNode.Attributes["hidden"].Value) != 0;
                         }
-                        if (!visible)
+                        if (!hidden)
                         {
                             OutputPortView view = new OutputPortView(output.ModelName, output);
                             output.Visible = true;
@@ -181,12 +181,12 @@ namespace ContManager
                         InputPort input = ParseInputChannel(defResultProc, cnlNode);
                         folder.Add(input);
 
-                        visible = false; // marker
+                        hidden = false; // marker
                         if (cnlNode.Attributes["hidden"] != null)
                         {
-                            visible = (int.Parse(cnlNode.Attributes["hidden"].Value) == 0 ? false : true);
+                            hidden = int.Parse(cnlNode.Attributes["hidden"].Value) != 0;
                         }
-                        if (!visible)
+                        if (!hidden)
                         {
                             InputPortView view = new InputPortView(input.ModelName, input);
                             input.Visible = true;
@@ -220,7 +220,7 @@ namespace ContManager
 
         private void ParseSetFolder(Port folder, FolderView fldrv, LinkDirection dir, XmlNode channelNode)
         {
-            PortSetFolder _set = new PortSetFolder(fm.Model, "!");
+            PortSetFolder _set = new PortSetFolder(manager.Model, "!");
             _set.Visible = true;
 
             folder.Add(_set);
@@ -228,7 +228,7 @@ namespace ContManager
             SetFolderFlag flag = null;
 
             string flagName = channelNode.Attributes["name"].Value;
-            CustomFlag _flag = fm.Model.Properties.FindByName(flagName);
+            CustomFlag _flag = manager.Model.Properties.FindByName(flagName);
             if (_flag != null && _flag.GetType() == typeof(SetFolderFlag))
             {
                 flag = (SetFolderFlag)_flag;
@@ -236,11 +236,11 @@ namespace ContManager
             }
             else
             {
-                flag = new SetFolderFlag(_set, fm.Model);
+                flag = new SetFolderFlag(_set, manager.Model);
                 flag.Name = flagName;
                 if (channelNode.Attributes["category"] != null) flag.Category = channelNode.Attributes["category"].Value;
 
-                fm.Model.Properties.Add(flag);
+                manager.Model.Properties.Add(flag);
             }
             
             string def = string.Empty;
@@ -269,15 +269,15 @@ namespace ContManager
         {
             if (nodeTp.Attributes["BaseColor"] != null)
             {
-                fm.View.RectangleColor = ColorUtils.StringToColor(nodeTp.Attributes["BaseColor"].Value);
+                manager.View.RectangleColor = ColorUtils.StringToColor(nodeTp.Attributes["BaseColor"].Value);
             }
             if (nodeTp.Attributes["BaseNameColor"] != null)
             {
-                fm.View.ModelNameColor = ColorUtils.StringToColor(nodeTp.Attributes["BaseNameColor"].Value);
+                manager.View.ModelNameColor = ColorUtils.StringToColor(nodeTp.Attributes["BaseNameColor"].Value);
             }
             if (nodeTp.Attributes["BaseName"] != null)
             {
-                fm.View.ObjectTypeName = nodeTp.Attributes["BaseName"].Value;
+                manager.View.ObjectTypeName = nodeTp.Attributes["BaseName"].Value;
             }
 
             // Перетасовки сделаем позже
@@ -297,16 +297,16 @@ namespace ContManager
             FolderView f = null;
             if (folder == "Inputs")
             {
-                f = fm.View.InputFolder;
+                f = manager.View.InputFolder;
             }
             else if (folder == "Outputs")
             {
-                f = fm.View.OutputFolder;
+                f = manager.View.OutputFolder;
             }
             else
             {
-                f = (FolderView)fm.View.InputFolder.GetViewByName(folder);
-                if (f == null) f = (FolderView)fm.View.OutputFolder.GetViewByName(folder);
+                f = (FolderView)manager.View.InputFolder.GetViewByName(folder);
+                if (f == null) f = (FolderView)manager.View.OutputFolder.GetViewByName(folder);
             }
             if (f != null)
             {
@@ -337,36 +337,36 @@ namespace ContManager
                 if (phNode.Name.Equals("Name"))
                 {
                     // Обнаружили имя устройства - парсим его
-                    fm.Name = phNode.InnerText;
+                    manager.Name = phNode.InnerText;
                 }
                 else if (phNode.Name.Equals("Type"))
                 {
-                    fm.Model.ModelName = phNode.InnerText;
+                    manager.Model.ModelName = phNode.InnerText;
                 }
                 else if (phNode.Name.Equals("MaxCount"))
                 {
                     // Обнаружили ограничение на число объектов в одной КС - парсим его
-                    fm.MaxCount = System.Convert.ToInt32(phNode.InnerText);
+                    manager.MaxCount = System.Convert.ToInt32(phNode.InnerText);
                 }
                 else if (phNode.Name.Equals("ID"))
                 {
-                    fm.Model.UnitType = phNode.InnerText;
+                    manager.Model.UnitType = phNode.InnerText;
                 }
                 else if (phNode.Name.Equals("Mask"))
                 {
-                    fm.Model.UnitMask = System.Convert.ToUInt32(phNode.InnerText, 16);
+                    manager.Model.UnitMask = System.Convert.ToUInt32(phNode.InnerText, 16);
                     if (phNode.Attributes["visibility"] != null)
                     {
-                        fm.Model.UnitMaskVisibility = System.Convert.ToUInt32(phNode.Attributes["visibility"].Value, 16);
+                        manager.Model.UnitMaskVisibility = System.Convert.ToUInt32(phNode.Attributes["visibility"].Value, 16);
                     }
                     else
                     {
-                        fm.Model.UnitMaskVisibility = fm.Model.UnitMask;
+                        manager.Model.UnitMaskVisibility = manager.Model.UnitMask;
                     }
                 }
                 else if (phNode.Name.Equals("UnitInfo"))
                 {
-                    fm.Model.UnitInfo = System.Convert.ToUInt16(phNode.InnerText, 16);
+                    manager.Model.UnitInfo = System.Convert.ToUInt16(phNode.InnerText, 16);
                 }
             }
         }
@@ -392,12 +392,12 @@ namespace ContManager
                     
                 if (dir == LinkDirection.ELeft)
                 {
-                    InputPort fldr = new InputPort(fm.Model, fldrName, true);
+                    InputPort fldr = new InputPort(manager.Model, fldrName, true);
                     ret = new InputFolderView(fldr);
                 }
                 else
                 { 
-                    OutputPort fldr = new OutputPort(fm.Model, fldrName, true);
+                    OutputPort fldr = new OutputPort(manager.Model, fldrName, true);
                     if (channelNode.Attributes["named"] != null)
                     {
                         fldr.Named = bool.Parse(channelNode.Attributes["named"].Value);
@@ -598,7 +598,7 @@ namespace ContManager
         private OutputPort ParseOutput(XmlNode channelNode)
         {
             string name = channelNode.Attributes["name"].Value;
-            OutputPort output = new OutputPort(fm.Model, name);
+            OutputPort output = new OutputPort(manager.Model, name);
 
             if (channelNode.Attributes["tag"] != null)
             {
@@ -653,7 +653,7 @@ namespace ContManager
         private InputPort ParseInputChannel(UInt16 defResultProc, XmlNode channelNode)
         {
             string name = channelNode.Attributes["name"].Value;
-            InputPort input = new InputPort(fm.Model, name);
+            InputPort input = new InputPort(manager.Model, name);
 
             if (channelNode.Attributes["tag"] != null)
             {
@@ -706,20 +706,20 @@ namespace ContManager
 
         private ConnectAction ParseAction(XmlNode action)
         {
-            ConnectAction dest = null;
+            ConnectAction result = null;
             if (action.Name == "connect")
             {
                 if (action.Attributes["outparam"] == null)
                 {
-                    dest = new ConnectAction(ActionType.Connect, action.Attributes["src"].Value, action.Attributes["dest"].Value);
+                    result = new ConnectAction(ActionType.Connect, action.Attributes["src"].Value, action.Attributes["dest"].Value);
                 }
                 else
                 {
-                    dest = new ConnectAction(ActionType.Connect, action.Attributes["src"].Value, action.Attributes["dest"].Value, action.Attributes["outparam"].Value);
+                    result = new ConnectAction(ActionType.Connect, action.Attributes["src"].Value, action.Attributes["dest"].Value, action.Attributes["outparam"].Value);
                 }
-                dest.Element = fm.Model;
+                result.Element = manager.Model;
             }
-            return dest;
+            return result;
         }
 
         #endregion
@@ -735,7 +735,7 @@ namespace ContManager
                     // определяем размер конфигурационных данных - пока по умолчанию 255
                     int size = 255;                    
                     if (node.Attributes["size"] != null) size = System.Convert.ToInt32(node.Attributes["size"].Value);
-                    if (node.Attributes["crcStart"] != null) fm.Model.CrcStartValue = System.Convert.ToUInt16(node.Attributes["crcStart"].Value, 16);
+                    if (node.Attributes["crcStart"] != null) manager.Model.CrcStartValue = System.Convert.ToUInt16(node.Attributes["crcStart"].Value, 16);
 
                     byte[] confBytes = new byte[size];
                     Regex cnfRgx = new Regex(@"0x([0-9a-fA-F]+)[\s]*", RegexOptions.Multiline);
@@ -774,7 +774,7 @@ namespace ContManager
                         }
                     }
                     
-                    fm.Model.ConfigurationData = confBytes;
+                    manager.Model.ConfigurationData = confBytes;
                 }
                 else if (node.Name == "Actions")
                 {
@@ -782,22 +782,22 @@ namespace ContManager
                 }
                 else if (node.Name.CompareTo("Param") == 0) //Параметр
                 {
-                    ParseParam(node, fm.Model.Properties.Folder);
+                    ParseParam(node, manager.Model.Properties.Folder);
                 }
                 else if (node.Name.CompareTo("ParamGroup") == 0)
                 {
-                    ParseParamGroup(node, fm.Model.Properties.Folder);
+                    ParseParamGroup(node, manager.Model.Properties.Folder);
                 }
                 else if (node.Name.CompareTo("Compile") == 0)
                 {
-                    fm.Model.ParamsScript = node.InnerText;
+                    manager.Model.ParamsScript = node.InnerText;
                 }
             }
         }
 
         private CustomFlag ParseParam(XmlNode flagNode, FlagFolder root)
         {
-            CustomFlag flag = CustomFlag.CreateFlag(flagNode, fm.Model);
+            CustomFlag flag = CustomFlag.CreateFlag(flagNode, manager.Model);
             if (flag == null)
             {
                 return null;
@@ -831,7 +831,7 @@ namespace ContManager
             {
                 if (node.Name.CompareTo("QuickSet") == 0)
                 {
-                    QuickSetFlag quickFlag = new QuickSetFlag(group, fm.Model);
+                    QuickSetFlag quickFlag = new QuickSetFlag(group, manager.Model);
                     group.QuickFlag = quickFlag;
                     quickFlag.Category = category;
                     foreach (XmlNode p in node)
@@ -894,14 +894,14 @@ namespace ContManager
                             string viewName = compNode.Attributes["name"].Value;
                             bool viewVisible = bool.Parse(compNode.Attributes["visibile"].Value);
                             ViewVisibilityAction action = new ViewVisibilityAction(viewName, viewVisible);
-                            fm.Model.AddOnPropertyChangeAction(pname, val, action);
+                            manager.Model.AddOnPropertyChangeAction(pname, val, action);
                         }
                         else if (compNode.Name.CompareTo("PropVisibility") == 0)
                         {
                             string proppName = compNode.Attributes["name"].Value;
                             bool proppVisible = bool.Parse(compNode.Attributes["visibile"].Value);
                             PropVisibilityAction action = new PropVisibilityAction(proppName, proppVisible);
-                            fm.Model.AddOnPropertyChangeAction(pname, val, action);
+                            manager.Model.AddOnPropertyChangeAction(pname, val, action);
                         }
                     }
                 }
@@ -921,9 +921,9 @@ namespace ContManager
                     if ( (node.Attributes["name"] != null) && (node.Attributes["code"] != null) )
                     {
                         UInt16 code = System.Convert.ToUInt16(node.Attributes["code"].Value, 16);
-                        if (!fm.Model.IsCommandListed(code))
+                        if (!manager.Model.IsCommandListed(code))
                         {
-                            fm.Model.AddCommand(node.Attributes["name"].Value, code);
+                            manager.Model.AddCommand(node.Attributes["name"].Value, code);
                         }
                     }
                 }

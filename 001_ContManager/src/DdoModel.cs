@@ -14,7 +14,7 @@ namespace ContManager
         protected byte[] configurationData = null;
         protected StringFlag modelName = new StringFlag("Модель", false);
         protected StringFlag name = new StringFlag("Имя", true);
-        protected string compileSctrip = string.Empty;
+        protected string compileScript = string.Empty;
         public string _unitType = "NoUnit";
         public UInt32 _unitMask = 0xFFFFFFFF;
         public UInt32 _unitMaskVis = 0xFFFFFFFF;
@@ -83,8 +83,8 @@ namespace ContManager
         }
         public string ParamsScript
         {
-            get { return compileSctrip; }
-            set { compileSctrip = value; }
+            get { return compileScript; }
+            set { compileScript = value; }
         }
         public string AdditionalInfo
         {
@@ -390,9 +390,6 @@ namespace ContManager
             Outputs.Remove(op);
             OutputPortView opView = new OutputPortView(op.ModelName, op);
             Manager.View.OutputFolder.RemovePort((Manager.View.OutputFolder.GetPortsCount()-1));
-
-            int idx = Outputs.Count - MinimalOutputsCount;
-            string paramName = "string" + (KDefaultDestOffset + idx).ToString();
         }
 
         Dictionary<string, ActionContainter> propertyActions = new Dictionary<string, ActionContainter>();

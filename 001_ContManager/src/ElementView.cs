@@ -80,17 +80,17 @@ namespace ContManager
             int inFolderHeight = InputFolder.Size.Height;
 
             // узнаем размер текста (может быть не только Definition.Name, но и что-то иное по факту) и прибавляем
-			IntPtr han = ConfiguratorUI.MainView.Handle;
-			Graphics grForeManager = System.Drawing.Graphics.FromHwnd(han);
+			IntPtr handle = ConfiguratorUI.MainView.Handle;
+			Graphics graphics = System.Drawing.Graphics.FromHwnd(handle);
             Font titleFont = new Font( "Tahoma Bold", KModelNameTextSize );
-            Size textSize = grForeManager.MeasureString( ObjectTypeName, titleFont ).ToSize();
-            grForeManager.Dispose();
+            Size textSize = graphics.MeasureString( ObjectTypeName, titleFont ).ToSize();
+            graphics.Dispose();
             titleFont.Dispose();
             pos.Offset( KModelLeftExtent + textSize.Width + 5 + inFolderWidth, 0 );
             OutputFolder.MoveTo( pos );
-            int outFolderWivth = OutputFolder.Size.Width;
+            int outFolderWidth = OutputFolder.Size.Width;
             int outFolderHeight = OutputFolder.Size.Height;
-            Size = new Size( outFolderWivth + inFolderWidth + textSize.Width + 10,
+            Size = new Size( outFolderWidth + inFolderWidth + textSize.Width + 10,
 				Math.Max( Math.Max( outFolderHeight, inFolderHeight ), textSize.Height ) );
 
             modelNamePosition = new Point( KModelLeftExtent + inFolderWidth, 1);

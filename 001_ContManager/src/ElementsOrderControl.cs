@@ -41,22 +41,22 @@ namespace ContManager
             }
         }
 
-        private void mainCtrl_ObjectChanged(BaseObjectManager[] newSize)
+        private void mainCtrl_ObjectChanged(BaseObjectManager[] objects)
         {
             Update();
         }
 
-        private void mainCtrl_ObjectRemoved(BaseObjectManager[] newSize)
+        private void mainCtrl_ObjectRemoved(BaseObjectManager[] objects)
         {
             // Removes only the reported objects rather than rebuilding, so the remaining items
             // keep their order.
-            foreach (BaseObjectManager o in newSize)
+            foreach (BaseObjectManager o in objects)
             {
                 _list.Items.Remove(o);
             }
         }
 
-        private void mainCtrl_ObjectCreated(BaseObjectManager[] newSize)
+        private void mainCtrl_ObjectCreated(BaseObjectManager[] objects)
         {
             Update();
         }

@@ -15,7 +15,7 @@ namespace ContManager
             object tok;
             object prevtok;
 
-            prevtok = (char)'Ы'; // создадим предидущий токен
+            prevtok = 'Ы'; // создадим предидущий токен
 
             // будем читать выражение слева на право
             do

@@ -65,11 +65,11 @@ namespace ContManager
 
     public class QuickSetFlag : BitfieldFlag //Хак - сделан битфилд один не штатный, чтобы удобно переписывать значения нужным образом. Есть заморочки со свойствами.
     {
-        FlagFolder ff = null;
+        FlagFolder folder = null;
 
         public QuickSetFlag(FlagFolder f, DdoModel m) : base(m)
         {
-            ff = f;
+            folder = f;
             Name = "Быстрая настройка";
             AddValue("Вручную", -1);
         }
@@ -83,7 +83,7 @@ namespace ContManager
                 try
                 {
                     int val = descriptions[_value];
-	                ff.ApplyQuickSet(val);
+	                folder.ApplyQuickSet(val);
                 } catch {}
             }
         }
@@ -153,15 +153,12 @@ namespace ContManager
         public virtual FlagFolder GetFolder(int idx) { return folders[idx]; }
         public FlagFolder FindFolderByName(string name)
         {
-	        FlagFolder f;
-	        foreach(FlagFolder d in folders )
+	        foreach(FlagFolder f in folders )
 	        {
-	            f = d as FlagFolder;
 	            if(f.Name.CompareTo(name) == 0) return f;
 	        }
-	        foreach(FlagFolder d in folders )
+	        foreach(FlagFolder f in folders )
 	        {
-	            f = d as FlagFolder;
 	            FlagFolder ret = f.FindFolderByName(name);
 	            if (ret != null) return ret;
 	        }
@@ -261,8 +258,7 @@ namespace ContManager
             {
                 foreach (CustomFlag curFlag in flags)
                 {
-                    flag = curFlag as CustomFlag;
-                    flag.Editable = true;
+                    curFlag.Editable = true;
                 }
             }
             else 
@@ -293,7 +289,7 @@ namespace ContManager
 
         private QuickSetVals GetQuickSet(int p)
         {
-            return (QuickSetVals)quickSets[p];
+            return quickSets[p];
         }
 
         internal void AddQuickSet(QuickSetVals set)

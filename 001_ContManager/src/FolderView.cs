@@ -293,13 +293,13 @@ namespace ContManager
             e.Graphics.DrawPolygon(drawingPen, frameBoundPoints);
 
            
-            Font mtsFont = new Font("Tahoma", KFolderTextHeight);
-            Rectangle mtsBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
+            Font titleFont = new Font("Tahoma", KFolderTextHeight);
+            Rectangle titleBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
             StringFormat stringFormat = new StringFormat();
             stringFormat.LineAlignment = StringAlignment.Center;
-            aDrawingParams.GlobalRectToDrawRect(ref mtsBounds);
-            e.Graphics.DrawString(Name, mtsFont, Brushes.Black, mtsBounds, stringFormat);
-            mtsFont.Dispose();
+            aDrawingParams.GlobalRectToDrawRect(ref titleBounds);
+            e.Graphics.DrawString(Name, titleFont, Brushes.Black, titleBounds, stringFormat);
+            titleFont.Dispose();
             stringFormat.Dispose();
 
         }
@@ -335,8 +335,8 @@ namespace ContManager
         //managing mouse
         public override void OnMouseDoubleClick(MouseEventArgs e, Point realPoint)
         {
-            Rectangle mrBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
-            if (mrBounds.Contains(realPoint))
+            Rectangle titleBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
+            if (titleBounds.Contains(realPoint))
             {
                 if (State == FolderState.EFull)
                     State = FolderState.EMinimized;
@@ -350,8 +350,8 @@ namespace ContManager
         {
             if (!minimalMode)
             {
-                Rectangle mrBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
-                if (mrBounds.Contains(aPointToTest))
+                Rectangle titleBounds = new Rectangle(Position.X, Position.Y, Size.Width, _folderHeaderHeight);
+                if (titleBounds.Contains(aPointToTest))
                     return this;
                 if ((header != null) && (header.Bounds().Contains(aPointToTest)))
                     return header.GetTopObjectForCoords(aPointToTest, aDrawingParams);

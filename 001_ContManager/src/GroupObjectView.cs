@@ -49,7 +49,7 @@ namespace ContManager
                 return impOwner;
             else
             {
-                return (T) Parent.GetTop();
+                return Parent.GetTop();
             }
         }
         public int GetIndexInParent()
@@ -228,8 +228,8 @@ namespace ContManager
         {
             if (Manager.Components.Count == 0) return;
             base.Draw(e, aDrawingParams);
-            Pen testPen = new Pen( Color.Gray );
-            testPen.DashStyle = DashStyle.Dash;
+            Pen framePen = new Pen( Color.Gray );
+            framePen.DashStyle = DashStyle.Dash;
             position = Manager.Components[0].View.Position;
             Size = Manager.Components[0].View.Size;
             Rectangle myRectToDraw = Bounds();
@@ -237,8 +237,8 @@ namespace ContManager
             myRectToDraw.Width += 2 * FrameExtent;
             myRectToDraw.Height += 2 * FrameExtent;
             aDrawingParams.GlobalRectToDrawRect(ref myRectToDraw);
-            e.Graphics.DrawRectangle(testPen, myRectToDraw);
-            testPen.Dispose();
+            e.Graphics.DrawRectangle(framePen, myRectToDraw);
+            framePen.Dispose();
         }
         public override Point Position
         {

@@ -13,8 +13,8 @@ namespace ContManager
          private void FillContextMenu()
         {
             
-            ToolStripItem itRemove = ContextMenu.Items.Add("Переименовать");
-            itRemove.Click += new EventHandler(RenameMenu_Click);
+            ToolStripItem menuItem = ContextMenu.Items.Add("Переименовать");
+            menuItem.Click += new EventHandler(RenameMenu_Click);
             
         }
 

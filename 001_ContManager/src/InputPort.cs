@@ -61,7 +61,7 @@ namespace ContManager
         /// </summary>
         public static string KIndexAttr = "index";
         private List<OutputPort> _links = new List<OutputPort>(50);
-        protected ushort _resultProc = 65520;
+        protected ushort _resultProc = 0xFFF0;
         protected int _mergeParam = 0;
         protected MergeType _merging = MergeType.EMax;
 

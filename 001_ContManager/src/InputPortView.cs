@@ -26,8 +26,8 @@ namespace ContManager
 
         private void FillContextMenu()
         {
-            ToolStripItem itRemove = ContextMenu.Items.Add("Редактировать порт воздействий");
-            itRemove.Click += new EventHandler(AddMenu_Click);
+            ToolStripItem menuItem = ContextMenu.Items.Add("Редактировать порт воздействий");
+            menuItem.Click += new EventHandler(AddMenu_Click);
         }
 
 

@@ -63,7 +63,7 @@ namespace ContManager
 
             set
             {
-                _code = value; ;
+                _code = value;
             }
         }
 

@@ -63,12 +63,12 @@ namespace ContManager
             Rectangle locRec = new Rectangle(Position, Size);
             Point center = new Point(locRec.X + locRec.Width / 2, locRec.Y + locRec.Height / 2);
             Point arrowEnd = new Point();
-            Color curBrs;
+            Color color;
             if(!IsSelected())
-                curBrs = PinColor;
+                color = PinColor;
             else
-                curBrs = Color.FromArgb(255, 42, 170, 170);
-            SolidBrush aSolidBrush = new SolidBrush(curBrs);
+                color = Color.FromArgb(255, 42, 170, 170);
+            SolidBrush aSolidBrush = new SolidBrush(color);
             Point[] linkArrowPoints = new Point[3];
             switch(Direction)
             {
@@ -117,20 +117,20 @@ namespace ContManager
             aFormat.LineAlignment = StringAlignment.Center;
             Font aFont = new Font("Tahoma", fontHeight);
             Rectangle strRectangle = new Rectangle();
-            int getMaxX;
+            int textWidth;
             switch(Direction)
             {
             case LinkDirection.ELeft:
-                getMaxX = (int)e.Graphics.MeasureString(GetDisplayName(), aFont).ToSize().Width + 4;
-                strRectangle.Location = new Point((int)(Position.X - getMaxX - 2), Center.Y - (fontHeight + 4) / 2);
+                textWidth = e.Graphics.MeasureString(GetDisplayName(), aFont).ToSize().Width + 4;
+                strRectangle.Location = new Point(Position.X - textWidth - 2, Center.Y - (fontHeight + 4) / 2);
                 aFormat.Alignment = StringAlignment.Far;
-                strRectangle.Size = new Size(getMaxX, fontHeight + 4);
+                strRectangle.Size = new Size(textWidth, fontHeight + 4);
                 break;
             case LinkDirection.ERight:
                 strRectangle.Location = new Point(Position.X + 2 + Size.Width, Center.Y - (fontHeight + 4) / 2);
                 aFormat.Alignment = StringAlignment.Near;
-                getMaxX = (int)e.Graphics.MeasureString(GetDisplayName(), aFont).ToSize().Width + 4;
-                strRectangle.Size = new Size(getMaxX, fontHeight + 4);
+                textWidth = e.Graphics.MeasureString(GetDisplayName(), aFont).ToSize().Width + 4;
+                strRectangle.Size = new Size(textWidth, fontHeight + 4);
                 break;
             }
             _precachedTextRect = strRectangle;

@@ -455,7 +455,7 @@ namespace ContManager
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(path);
-            XmlNodeList dataF = doc.DocumentElement.ChildNodes;
+            XmlNodeList sections = doc.DocumentElement.ChildNodes;
             List<BaseObjectManager> loaded = new List<BaseObjectManager>(); // по порядку объектов в файле
             
             //генератор версии
@@ -473,25 +473,25 @@ namespace ContManager
                 }
             }
             
-            foreach (XmlNode xnode1 in dataF)
+            foreach (XmlNode sectionNode in sections)
             {
-                if (xnode1.Name.Equals(KObjectDataTag))
+                if (sectionNode.Name.Equals(KObjectDataTag))
                 {
                     // Для объектов
-                    foreach (XmlNode xnode2 in xnode1.ChildNodes)
+                    foreach (XmlNode objNode in sectionNode.ChildNodes)
                     {
                         // Если это объект
-                        if (xnode2.Name.Equals(KObjectTag))
+                        if (objNode.Name.Equals(KObjectTag))
                         {
                             // Новый объект
                             BaseObjectManager manager = null;
                             // Если это КДВ
-                            if (xnode2.Attributes[KTypeAttribute].Value.Equals("DdoManager"))
+                            if (objNode.Attributes[KTypeAttribute].Value.Equals("DdoManager"))
                             {
-                                manager = DdoManager.Create(new Point(0, 0), xnode2.Attributes[KPathAttribute].Value);
+                                manager = DdoManager.Create(new Point(0, 0), objNode.Attributes[KPathAttribute].Value);
                                 if (manager != null)
                                 {
-                                    manager.Load(xnode2);                                   
+                                    manager.Load(objNode);                                   
                                     AddObject(manager);
                                 }
                             }
@@ -499,23 +499,23 @@ namespace ContManager
                         }
                     }
                 }
-                if (xnode1.Name.Equals(KConnectionsTag))
+                if (sectionNode.Name.Equals(KConnectionsTag))
                 {
                     int i = 0;
                     // Для объектов
-                    foreach (XmlNode xnode2 in xnode1.ChildNodes)
+                    foreach (XmlNode objNode in sectionNode.ChildNodes)
                     {
                         // Если это объект
-                        if (xnode2.Name.Equals(KConInfoTag) && loaded[i] != null)
+                        if (objNode.Name.Equals(KConInfoTag) && loaded[i] != null)
                         {
-                            loaded[i].LoadConnections(xnode2);
+                            loaded[i].LoadConnections(objNode);
                         }
                         i++;
                     }
                 }
-                if (xnode1.Name.Equals(PlanController.KPhysicalConfTag))
+                if (sectionNode.Name.Equals(PlanController.KPhysicalConfTag))
                 {
-                    ConfiguratorUI.PlanControllerStatic.LoadFromXml(xnode1);
+                    ConfiguratorUI.PlanControllerStatic.LoadFromXml(sectionNode);
                 }
             }
         }

@@ -85,25 +85,25 @@ namespace ContManager
 			ii=0;
 			bool visible = true;
 
-			XmlNodeList dataF = doc.DocumentElement.ChildNodes;
-			foreach (XmlNode xnode1 in dataF)
+			XmlNodeList sections = doc.DocumentElement.ChildNodes;
+			foreach (XmlNode sectionNode in sections)
 			{
-				if(xnode1.Name.Equals("VisualProperties"))
+				if(sectionNode.Name.Equals("VisualProperties"))
 				{
-                     if (xnode1.Attributes["Visible"] != null)
+                     if (sectionNode.Attributes["Visible"] != null)
                     {
-                        visible = xnode1.Attributes["Visible"].Value != "0";
+                        visible = sectionNode.Attributes["Visible"].Value != "0";
                      }
                 }
-				if (xnode1.Name.Equals("StaticSection"))
+				if (sectionNode.Name.Equals("StaticSection"))
 				{
-					foreach (XmlNode xnode2 in xnode1.ChildNodes)
+					foreach (XmlNode childNode in sectionNode.ChildNodes)
 					{
-						if (xnode2.Name.Equals("Icon"))
+						if (childNode.Name.Equals("Icon"))
 						{
-							if (xnode2.Attributes["small"]!=null)
+							if (childNode.Attributes["small"]!=null)
 							{
-								string iconFile = xnode2.Attributes["small"].Value;
+								string iconFile = childNode.Attributes["small"].Value;
 								if (iconFile != string.Empty)
 								{
                                     // smalllImages - папка для списка объектов

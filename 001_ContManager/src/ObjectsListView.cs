@@ -11,7 +11,6 @@ namespace ContManager
         public ObjectsListView(ListView list)
         {
             _list = list;
-            _list = list;
             _list.OwnerDraw = true;
             _list.DrawItem += new DrawListViewItemEventHandler(_list_DrawItem);
             _list.MouseDown += new MouseEventHandler(_list_MouseDown);

@@ -84,11 +84,11 @@ namespace ContManager
                 StringFormat textFormat = new StringFormat();
                 textFormat.LineAlignment = StringAlignment.Center;
                 Font inputTextFont = new Font("Tahoma", textSize);
-                Rectangle mtsBounds = new Rectangle(textPosition, e.Graphics.MeasureString(_channel.Name, inputTextFont).ToSize());
-                _precachedTextRect = mtsBounds;
-                aDrawingParams.GlobalRectPosToDrawRectPos(ref mtsBounds);
-                e.Graphics.FillRectangle(TextUtils.TextBgBrush, mtsBounds);
-                e.Graphics.DrawRectangle(TextUtils.TextFramePen, mtsBounds);
+                Rectangle textBounds = new Rectangle(textPosition, e.Graphics.MeasureString(_channel.Name, inputTextFont).ToSize());
+                _precachedTextRect = textBounds;
+                aDrawingParams.GlobalRectPosToDrawRectPos(ref textBounds);
+                e.Graphics.FillRectangle(TextUtils.TextBgBrush, textBounds);
+                e.Graphics.DrawRectangle(TextUtils.TextFramePen, textBounds);
                 aDrawingParams.GlobalPointToDrawPoint(ref textPosition);
                 e.Graphics.DrawString(_channel.Name, inputTextFont, TextUtils.TextBrush, textPosition);
             }
@@ -130,13 +130,13 @@ namespace ContManager
             if (olv != null)
             {
                 olv = null;
-                BaseObjectView mr = ConfiguratorUI.MainView.GetObjectUnderPoint(realPoint);
-                if (mr == null) return;
-                BaseObjectView mr2 = mr.GetTopObjectForCoords(realPoint, ConfiguratorUI.MainView.ViewDrawParams);
-                if (mr2 == null) return;
-                if (mr2.GetType() == typeof(InputFolderView))
+                BaseObjectView topView = ConfiguratorUI.MainView.GetObjectUnderPoint(realPoint);
+                if (topView == null) return;
+                BaseObjectView targetObject = topView.GetTopObjectForCoords(realPoint, ConfiguratorUI.MainView.ViewDrawParams);
+                if (targetObject == null) return;
+                if (targetObject.GetType() == typeof(InputFolderView))
                 {
-                    InputFolderView destInFldr = (InputFolderView)mr2;
+                    InputFolderView destInFldr = (InputFolderView)targetObject;
                     MutualConnect(destInFldr);
                 }
             }

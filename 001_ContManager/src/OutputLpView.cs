@@ -14,11 +14,11 @@ namespace ContManager
         private void FillContextMenu()
         {
             
-            ToolStripItem itRemove = ContextMenu.Items.Add("Переименовать");
-            itRemove.Click += new EventHandler(RenameMenu_Click);
+            ToolStripItem menuItem = ContextMenu.Items.Add("Переименовать");
+            menuItem.Click += new EventHandler(RenameMenu_Click);
 
-            itRemove = ContextMenu.Items.Add("Отключить");
-            itRemove.Click += new EventHandler(RemoveMenu_Click);
+            menuItem = ContextMenu.Items.Add("Отключить");
+            menuItem.Click += new EventHandler(RemoveMenu_Click);
         }
 
 

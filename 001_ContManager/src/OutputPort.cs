@@ -10,7 +10,7 @@ namespace ContManager
         #region Fields
 
         public delegate void OnConnectionChangedDelegate(OutputPort oc, bool isConnected);
-        private OnConnectionChangedDelegate ac;
+        private OnConnectionChangedDelegate connectionChangedHandlers;
 
         private int _conntectionsCount = 0;
 
@@ -61,7 +61,7 @@ namespace ContManager
 
         private void OnOutputConnectionChange()
         {
-            if (ac != null) ac(this, IsConnected);
+            if (connectionChangedHandlers != null) connectionChangedHandlers(this, IsConnected);
         }
 
         public event OnConnectionChangedDelegate ConnectionChanged
@@ -72,10 +72,10 @@ namespace ContManager
 
                 do
                 {
-                    oldHandler = ac;
+                    oldHandler = connectionChangedHandlers;
                     newHandler = oldHandler + value;
                 }
-                while (System.Threading.Interlocked.CompareExchange<OnConnectionChangedDelegate>(ref ac, newHandler, oldHandler) != oldHandler);
+                while (System.Threading.Interlocked.CompareExchange<OnConnectionChangedDelegate>(ref connectionChangedHandlers, newHandler, oldHandler) != oldHandler);
             }
             remove
             {
@@ -83,10 +83,10 @@ namespace ContManager
 
                 do
                 {
-                    oldHandler = ac;
+                    oldHandler = connectionChangedHandlers;
                     newHandler = oldHandler - value;
                 }
-                while (System.Threading.Interlocked.CompareExchange<OnConnectionChangedDelegate>(ref ac, newHandler, oldHandler) != oldHandler);
+                while (System.Threading.Interlocked.CompareExchange<OnConnectionChangedDelegate>(ref connectionChangedHandlers, newHandler, oldHandler) != oldHandler);
             }
         }
         #endregion

@@ -9,7 +9,7 @@ namespace ContManager
 {
     public class PhysicalManager : BaseObjectManager
     {
-        AssociativeArray prop = new AssociativeArray();
+        AssociativeArray stateStyles = new AssociativeArray();
         private const String KPathAttribute = "path";
         private const String KNameAttribute = "name";
         private Plan _parentPlan = null;
@@ -24,7 +24,7 @@ namespace ContManager
 
         public AssociativeArray StateStyles
         {
-            get { return prop; }
+            get { return stateStyles; }
         }
 
         public static PhysicalManager Create(OutputPort relOut)
@@ -80,7 +80,7 @@ namespace ContManager
         public bool InitFromXml(String file)
         {
             ClearStateStyles();
-            bool width_there = false;
+            bool success = false;
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
             file = PathTools.FormFullPointStyleFileName(file);
@@ -97,7 +97,7 @@ namespace ContManager
             {
                 if (curNode.Name.Equals("BaseStyle"))
                 {
-                    width_there = true;
+                    success = true;
                     if (curNode.Attributes["color"] != null)
                     {
                         View.RectangleColor = stringToColor(curNode.Attributes["color"].Value);
@@ -130,7 +130,7 @@ namespace ContManager
                     
                 }
             }
-            return width_there;
+            return success;
         }
 
         public bool AppendStateStyle(StateDisplayStyle sds)

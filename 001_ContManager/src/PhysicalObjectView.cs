@@ -52,31 +52,31 @@ namespace ContManager
         }
         public override void Draw(System.Windows.Forms.PaintEventArgs e, DrawParams aDrawingParams)
         {      
-            Rectangle r1 = new Rectangle(Position, Size);
-            Color c1;
+            Rectangle rect = new Rectangle(Position, Size);
+            Color color;
             if (IsSelected())
             {
-                c1 = RectangleColorSelected;
+                color = RectangleColorSelected;
             }
             else
             {
-                c1 = RectangleColor;
+                color = RectangleColor;
             }
-            SolidBrush b1 = new SolidBrush(c1);
-            aDrawingParams.GlobalRectToDrawRect(ref r1);
+            SolidBrush brush = new SolidBrush(color);
+            aDrawingParams.GlobalRectToDrawRect(ref rect);
 
             //рисуем если надо с учетом масштаба
             Plan plan = ConfiguratorUI.MainPhysicalView.SelectedPlan;
             if (plan != null)
             {
-                r1.Width = (int)((float)r1.Width * plan.Scale);
-                r1.Height = (int)((float)r1.Height * plan.Scale);
+                rect.Width = (int)(rect.Width * plan.Scale);
+                rect.Height = (int)(rect.Height * plan.Scale);
             }
 
             if (ShapeType == 0)
-                e.Graphics.FillEllipse(b1, r1);
+                e.Graphics.FillEllipse(brush, rect);
             else
-                e.Graphics.FillRectangle(b1, r1);
+                e.Graphics.FillRectangle(brush, rect);
            
 
 			Point srcTextPoint = Position;
@@ -92,7 +92,7 @@ namespace ContManager
 			e.Graphics.DrawRectangle(Pens.LightGray, textRect);
 			aDrawingParams.GlobalPointToDrawPoint(ref srcTextPoint);
 			e.Graphics.DrawString(Manager.RelatedOutput.Name, f, Brushes.DarkSlateGray, srcTextPoint);
-			b1.Dispose();
+			brush.Dispose();
 			f.Dispose();
 
             base.Draw(e, aDrawingParams);

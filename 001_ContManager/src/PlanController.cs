@@ -113,7 +113,7 @@ namespace ContManager
                                 // Indices are positions taken at save time. For example,
                                 // logDevIndex 2 with logOutIndex 0 means the first output of the
                                 // third main-manager object.
-                                op = (OutputPort)((DdoManager)ConfiguratorUI.MainManager.GetObject(logDevIndex)).Model.GetOutputByGlobalIndex(logOutIndex);
+                                op = ((DdoManager)ConfiguratorUI.MainManager.GetObject(logDevIndex)).Model.GetOutputByGlobalIndex(logOutIndex);
                             }
                             if (op != null)
                             {

@@ -22,10 +22,10 @@ namespace ContManager
             _list.SelectedIndexChanged += new System.EventHandler(this.listSelectedIndexChanged);
             _list.ContextMenu = new ContextMenu();
             _list.ContextMenu.Popup += new System.EventHandler(this.ContextMenu_Popup);
-            MenuItem addPlanMenuItem = _list.ContextMenu.MenuItems.Add("Добавить план");
-            addPlanMenuItem.Click += new System.EventHandler(this.AddPlanMenuItemClick);
-            addPlanMenuItem = _list.ContextMenu.MenuItems.Add("Удалить план");
-            addPlanMenuItem.Click += new System.EventHandler(this.RemovePlanMenuItemClick);
+            MenuItem menuItem = _list.ContextMenu.MenuItems.Add("Добавить план");
+            menuItem.Click += new System.EventHandler(this.AddPlanMenuItemClick);
+            menuItem = _list.ContextMenu.MenuItems.Add("Удалить план");
+            menuItem.Click += new System.EventHandler(this.RemovePlanMenuItemClick);
         }
 
         void ContextMenu_Popup(object sender, EventArgs e)
@@ -70,8 +70,8 @@ namespace ContManager
             _list.Items.Clear();
             for (int i = 0; i < _ctrl.GetPlansCount(); i++)
             {
-                ListViewItem tt = _list.Items.Add(_ctrl.GetPlan(i).Name);
-                tt.Tag = _ctrl.GetPlan(i);
+                ListViewItem item = _list.Items.Add(_ctrl.GetPlan(i).Name);
+                item.Tag = _ctrl.GetPlan(i);
             }
         }
 

@@ -19,7 +19,7 @@ namespace ContManager
         private int _strIdx = -1;
         private int _strOffset = -1;
         private bool _visible = false;
-        private VisibilityChangedDelegate y;
+        private VisibilityChangedDelegate visibilityChangedHandlers;
         protected DdoModel model = null;
         protected IComponent<Port> imp = null;
 
@@ -191,9 +191,9 @@ namespace ContManager
                     _visible = value;
                     if(PropertyGroup != null)
                         PropertyGroup.Visible = value;
-                    if(y != null)
+                    if(visibilityChangedHandlers != null)
                     {
-                        y(_visible);
+                        visibilityChangedHandlers(_visible);
                     }
                 }
             }
@@ -201,8 +201,8 @@ namespace ContManager
 
         public event VisibilityChangedDelegate VisibilityChanged
         {
-            add { y += value; }
-            remove { y -= value; }
+            add { visibilityChangedHandlers += value; }
+            remove { visibilityChangedHandlers -= value; }
         }
 
         /// <summary>

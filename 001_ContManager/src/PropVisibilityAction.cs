@@ -13,8 +13,8 @@ namespace ContManager
         }
         public override void Execute()
         {
-            CustomFlag db = Find(Element.Properties.Folder);
-            if (db != null) db.Visible = _vis;
+            CustomFlag flag = Find(Element.Properties.Folder);
+            if (flag != null) flag.Visible = _vis;
         }
 
         /// <summary>
@@ -27,8 +27,8 @@ namespace ContManager
                     return folder.GetFlag(i);
             for (int j = 0; j < folder.FolderCount; j++)
             {
-                CustomFlag db = Find(folder.GetFolder(j));
-                if (db != null) return db;
+                CustomFlag flag = Find(folder.GetFolder(j));
+                if (flag != null) return flag;
             }
             return null;
         }

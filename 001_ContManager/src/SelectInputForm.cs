@@ -141,7 +141,7 @@ namespace ContManager
             }
         }
 
-        private void outChannelsList_MouseDoubleClick(object sender, MouseEventArgs e)
+        private void inChannelsList_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             int index = inChannelsList.IndexFromPoint(e.X, e.Y);
             if (index < 0 || selectedInputsList.Items.Contains(inChannelsList.Items[index])) return;
@@ -150,7 +150,7 @@ namespace ContManager
             inChannelsList.Refresh();
         }
 
-        private void selectedOutputsList_MouseDoubleClick(object sender, MouseEventArgs e)
+        private void selectedInputsList_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             int index = selectedInputsList.IndexFromPoint(e.X, e.Y);
             if (index < 0) return;
@@ -159,7 +159,7 @@ namespace ContManager
             inChannelsList.Refresh();
         }
 
-        private void outChannelsList_DrawItem(object sender, DrawItemEventArgs e)
+        private void inChannelsList_DrawItem(object sender, DrawItemEventArgs e)
         {
 
             // Guards against indices outside the item range; for example, WinForms passes -1 when
@@ -194,7 +194,7 @@ namespace ContManager
             e.DrawFocusRectangle();
         }
 
-        private void selectedOutputsList_DrawItem(object sender, DrawItemEventArgs e)
+        private void selectedInputsList_DrawItem(object sender, DrawItemEventArgs e)
         {
             e.DrawBackground();
             if (e.Index < 0) return;
@@ -346,8 +346,8 @@ namespace ContManager
             this.inChannelsList.Name = "inChannelsList";
             this.inChannelsList.Size = new System.Drawing.Size(213, 355);
             this.inChannelsList.TabIndex = 6;
-            this.inChannelsList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.outChannelsList_MouseDoubleClick);
-            this.inChannelsList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.outChannelsList_DrawItem);
+            this.inChannelsList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.inChannelsList_MouseDoubleClick);
+            this.inChannelsList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.inChannelsList_DrawItem);
             // 
             // label3
             // 
@@ -368,8 +368,8 @@ namespace ContManager
             this.selectedInputsList.Name = "selectedInputsList";
             this.selectedInputsList.Size = new System.Drawing.Size(172, 355);
             this.selectedInputsList.TabIndex = 8;
-            this.selectedInputsList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.selectedOutputsList_MouseDoubleClick);
-            this.selectedInputsList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.selectedOutputsList_DrawItem);
+            this.selectedInputsList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.selectedInputsList_MouseDoubleClick);
+            this.selectedInputsList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.selectedInputsList_DrawItem);
             // 
             // label4
             // 

@@ -18,8 +18,8 @@ namespace ContManager
         //Свойства
         public override PropertyDescriptor GetNewPropertyDescriptor(Attribute[] attributes)
         {
-            StateStyleFlag param1 = this;
-            return new StateStylePropDescriptor(ref param1, attributes);
+            StateStyleFlag thisFlag = this;
+            return new StateStylePropDescriptor(ref thisFlag, attributes);
         }
 
         //Имплементация абстрактных методов
@@ -30,7 +30,7 @@ namespace ContManager
         }
         public override string ValueToStore()
         {
-            return Value.ToString(); ;
+            return Value.ToString();
         }
         public override void LoadValue(string val)
         {
@@ -52,7 +52,7 @@ namespace ContManager
         public override string Description { get { return _flag.Description; } }
         public override string Category { get { return _flag.Category; } }
         public override string DisplayName { get { return _flag.Name; } }
-        public override bool IsReadOnly { get { return !false; } }
+        public override bool IsReadOnly { get { return true; } }
         public override void ResetValue(object component) { }
         public override bool ShouldSerializeValue(object component) { return false; }
         public override void SetValue(object component, object value)

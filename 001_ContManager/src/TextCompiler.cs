@@ -44,7 +44,7 @@ namespace ContManager
 
 		#endregion
 
-		ParamsCompiler pc = new ParamsCompiler();
+		ParamsCompiler paramsCompiler = new ParamsCompiler();
 
 		// записывает файл компиляции для MainManager.Controllers в fileName
 		public void Compile( string fileName, bool log )
@@ -63,12 +63,10 @@ namespace ContManager
 				inputIndices.Clear();
 				outputIndices.Clear();
 
-				BaseObjectManager mgr;
 				DdoModel model;
 				foreach( BaseObjectManager obj in ConfiguratorUI.MainManager.Controllers )
 				{
-					mgr = obj;
-					model = ( (DdoManager)mgr ).Model;
+					model = ( (DdoManager)obj ).Model;
 					if( model.UnitType != string.Empty )
 					{
 						PrecalcChannelIdx( model.Inputs, inputIndices );
@@ -78,9 +76,7 @@ namespace ContManager
 
 				foreach( BaseObjectManager obj in ConfiguratorUI.MainManager.Controllers )
 				{
-					mgr = obj;
-
-					model = ( (DdoManager)mgr ).Model;
+					model = ( (DdoManager)obj ).Model;
 					if(model.UnitType != string.Empty)
 						AppendDdoModel(sw, model, logStream );
 				}
@@ -353,21 +349,21 @@ namespace ContManager
 
 		public UInt16 GetCRC16(byte[] pcBlock, int aLength, UInt16 startVal)
 		{
-			UInt16 creg = startVal;
+			UInt16 crc = startVal;
 			UInt16 i = 0;
 			UInt16 len = (UInt16)aLength;
 
 			while( len-- > 0 )
 			{
-				creg ^= (UInt16)pcBlock[i];
+				crc ^= pcBlock[i];
 				i++;
 				for( Byte j = 0; j < 8; j++ )
 				{
-					creg = ( creg & 1 ) > 0 ? (UInt16)( ( creg >> 1 ) ^ 0x8409 ) : (UInt16)( creg >> 1 );
+					crc = ( crc & 1 ) > 0 ? (UInt16)( ( crc >> 1 ) ^ 0x8409 ) : (UInt16)( crc >> 1 );
 				}
 			}
 
-			return creg;
+			return crc;
 		}
 
 		
@@ -391,16 +387,16 @@ namespace ContManager
 			fileStream.WriteLine(sb.ToString());
 
 			//Применяем параметры из коллекции 
-			ParamsBuilder ac;
+			ParamsBuilder builder;
 			if (model.ParamsScript != string.Empty)
 			{
-				ac = pc.Compile(model, logStream);
-				if (ac != null)
+				builder = paramsCompiler.Compile(model, logStream);
+				if (builder != null)
 				{
 					try
 					{
-						ac.Process();
-						ac.UpdateModelConf();
+						builder.Process();
+						builder.UpdateModelConf();
 					}
 					catch ( Exception ex )
 					{
@@ -430,7 +426,7 @@ namespace ContManager
 			var pCRC = new byte[len];
 
 			for( int i = 0; i < model.ConfigurationData.Length; i++ )
-				pCRC[i] = (byte)( model.ConfigurationData[i] );
+				pCRC[i] = model.ConfigurationData[i];
 
 			UInt16 crc16 = GetCRC16( pCRC, len - KCrcLength, model.CrcStartValue );
 			pCRC[len - KCrcLength] = (byte)( crc16 % 256 );
@@ -513,7 +509,7 @@ namespace ContManager
 
 			sb.Remove(0, sb.Length);
 			sb.Append(KTab).Append(KTab).Append(KTab).Append(KResult).Append(KSpace);
-			sb.Append("0x" + ic.ResultProc.ToString("X4"));
+			sb.Append(K0x + ic.ResultProc.ToString("X4"));
 			fileStream.WriteLine(sb.ToString());
 		}
 
@@ -542,11 +538,11 @@ namespace ContManager
 			for( int j = 0; j < output.GetInstructionsCount(); j++ )
 			{
 				Instruction instr = output.GetInstruction( j );
-				int unitN = ConfiguratorUI.MainManager.Controllers.IndexOf( (BaseObjectManager)instr.Item );
+				int unitN = ConfiguratorUI.MainManager.Controllers.IndexOf( instr.Item );
 
 				sb.Remove(0, sb.Length);
 				sb.Append(KTab).Append(KTab).Append(KTab).Append(KInstr).Append(KSpace);
-				sb.Append( "0x" + instr.Code.ToString( "X4" ) );
+				sb.Append( K0x + instr.Code.ToString( "X4" ) );
 				sb.Append(KSpace)
 					.Append(KTo)
 					.Append(KSpace);

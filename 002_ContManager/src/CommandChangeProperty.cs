@@ -12,7 +12,7 @@ namespace ContManager
 			change = cd;
 			oldName = old;
 			newName = newS;
-			c = component;
+			this.component = component;
 		}
 		#endregion //constructor(s) -----------------------------------------------
 
@@ -20,13 +20,13 @@ namespace ContManager
 
 		public override void Do()
 		{
-			change(c, newName);
+			change(component, newName);
 			MonitorUI.MainView.Invalidate();
 		}
 
 		public override void UnDo()
 		{
-			change(c, oldName);
+			change(component, oldName);
 			MonitorUI.MainView.Invalidate();			
 		}
 		#endregion // functions
@@ -36,7 +36,7 @@ namespace ContManager
 		
 		protected object oldName;
 		protected object newName;
-		protected object c;
+		protected object component;
 		#endregion // variables
 	}
 }
