@@ -31,8 +31,6 @@ namespace ContManager
 
         private List<ItemCommand> _commands = new List<ItemCommand>(10);
 
-        int KDefaultDestOffset = 0;
-
         #endregion
 
         #region cons&dest
